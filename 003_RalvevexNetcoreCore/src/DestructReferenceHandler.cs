@@ -1,0 +1,21 @@
+using System;
+using Ralvevex.Netcore.Core.ReferenceCache;
+using Ralvevex.Netcore.Utils;
+
+namespace Ralvevex.Netcore.Core {
+    internal class DestructReferenceHandler : AbstractHandler {
+        private int requiredParametersCount = 1;
+
+        internal override object Process(Command command) {
+            try {
+                if (command.Payload.Length < requiredParametersCount) {
+                    throw new ArgumentException(GetType().Name + " parameters mismatch");
+                }
+                var referenceGuid = (string)command.Payload[0];
+               return !ReferencesCache.GetInstance().DeleteReference(referenceGuid);
+            } catch {
+                throw;
+            }
+        }
+    }
+}

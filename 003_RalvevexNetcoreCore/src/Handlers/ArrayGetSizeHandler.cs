@@ -1,0 +1,41 @@
+using System;
+using System.Collections;
+using Ralvevex.Netcore.Core.Handlers.Abstracts;
+using Ralvevex.Netcore.Utils;
+
+namespace Ralvevex.Netcore.Core.Handlers;
+
+public class ArrayGetSizeHandler : AbstractHandler
+{
+    private const int _requiredParametersCount = 1;
+    internal override object Process(Command command)
+    {
+        Validate(command, _requiredParametersCount, GetType().Name);
+
+        var firstParameter = ((object[])command.Payload)[0];
+        
+        if (firstParameter is Array)
+        {
+            return GetArrayLength(command);
+        }
+
+        if (firstParameter is IList listComponent)
+        {
+            return listComponent.Count;
+        }
+        
+        throw new ArgumentException($"Cannot get size of {firstParameter}");
+    }
+
+    private static int GetArrayLength(Command command)
+    {
+        if (((object[])command.Payload).Length == 2)
+        {
+            var dimension = (int)((object[])command.Payload)[1];
+            return ((Array)((object[])command.Payload)[0]).GetLength(dimension);
+        }
+
+        return ((Array)((object[])command.Payload)[0]).Length;
+
+    }
+}

@@ -1,0 +1,14 @@
+using System;
+using Ralvevex.Netcore.Core.Handlers.Abstracts;
+using Ralvevex.Netcore.Utils;
+
+namespace Ralvevex.Netcore.Core.Handlers
+{
+    internal class AsKwargsHandler : AbstractHandler
+    {
+       internal override Object Process(Command command)
+        {
+            throw new NotImplementedException($"{GetType().Name} is not implemented in .NET.");      
+        }
+    }
+}

@@ -1,0 +1,17 @@
+using System;
+using Ralvevex.Netcore.Core.Handlers.Abstracts;
+using Ralvevex.Netcore.Utils;
+
+namespace Ralvevex.Netcore.Core.Handlers;
+
+internal class CreateNullHandler : AbstractHandler
+{
+    private const int _requiredParametersCount = 1;
+
+    internal override Object Process(Command command)
+    {
+        Validate(command, _requiredParametersCount, GetType().Name);
+        
+        return new JNull((Type)((object[])command.Payload)[0]);
+    }
+}

@@ -1,0 +1,29 @@
+using System;
+using Ralvevex.Netcore.Core.Handlers.Abstracts;
+using Ralvevex.Netcore.Core.TargetWrapper;
+using Ralvevex.Netcore.Utils;
+
+namespace Ralvevex.Netcore.Core.Handlers;
+
+public class CreateRefHandler : AbstractHandler
+{
+    private const int _requiredParametersCount = 0;
+
+
+    internal override object Process(Command command)
+    {
+        Validate(command, _requiredParametersCount, GetType().Name);
+        
+        switch (((object[])command.Payload).Length)
+        {
+            case 0:
+                return new RefTargetWrapper();
+            case 1:
+                return new RefTargetWrapper(((object[])command.Payload)[0]);
+            case 2:
+                return new RefTargetWrapper(((object[])command.Payload)[0], (Type)((object[])command.Payload)[1]);
+            default:
+                throw new ArgumentException($"{GetType().Name} parameters mismatch");
+        }
+    }
+}

@@ -1,0 +1,36 @@
+using System;
+using System.Threading.Tasks;
+using Ralvevex.Netcore.Core.Handlers.Abstracts;
+using Ralvevex.Netcore.Utils;
+
+namespace Ralvevex.Netcore.Core.Handlers
+{
+    internal class GetAsyncOperationResultHandler : AbstractHandler
+    {
+        private const int _requiredParametersCount = 0;
+
+        internal override Object Process(Command command)
+        {
+            Validate(command, _requiredParametersCount, GetType().Name);
+
+            if (((object[])command.Payload)[0] is Task task)
+            {
+                task.Wait();
+                
+                var taskType = task.GetType();
+                if (taskType.IsGenericType)
+                {
+                    var resultProperty = taskType.GetProperty("Result");
+                    if (resultProperty != null)
+                    {
+                        var result = resultProperty.GetValue(task);
+                        return result;
+                    }
+                }
+                
+                return null;
+            }
+            throw new ArgumentException("Payload is not a Task.");
+        }
+    }
+}

@@ -1,0 +1,29 @@
+using Ralvevex.Netcore.Core.Handlers.Abstracts;
+using Ralvevex.Netcore.Core.PluginInjection;
+using Ralvevex.Netcore.Plugins.ExecutionContexts;
+using Ralvevex.Netcore.Plugins.Interfaces;
+using Ralvevex.Netcore.Plugins.Registries;
+using Ralvevex.Netcore.Utils;
+using Ralvevex.Netcore.Core.Utils.ConnectionData;
+
+namespace Ralvevex.Netcore.Core.Handlers
+{
+    internal class PluginWrapperHandler : AbstractHandler
+    {
+        private const int _requiredParametersCount = 2;
+
+        internal override object Process(Command command)
+        {
+            Validate(command, _requiredParametersCount, GetType().Name);
+            var wrappedPayload = ((object[])command.Payload)[0];
+            var remoteReferenceCreatedOnCallingRuntime = ((object[])command.Payload)[1];
+
+            ICommunityReceivingPlugin communityReceivingPlugin = PluginRegistry.ResolveReceivingPlugin();
+            var context = new ReceivingPluginsExecutionContext();
+            context.SetPluginPayload(wrappedPayload);
+            context.AddPluginImplementation(communityReceivingPlugin);
+            ReceivingPluginsExecutionContextRegistry.SetContext(context);
+            return remoteReferenceCreatedOnCallingRuntime;
+        }
+    }
+}
