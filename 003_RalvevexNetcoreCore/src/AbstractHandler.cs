@@ -13,6 +13,14 @@ namespace Ralvevex.Netcore.Core {
 
         internal abstract object Process(Command command);
 
+        protected static void Validate(Command command, int requiredCount, string name)
+        {
+            if (command.Payload.Length < requiredCount)
+            {
+                throw new System.ArgumentException(name + " parameters mismatch");
+            }
+        }
+
         public object HandleCommand(Command command) {
             if (command.CommandType == CommandType.OptimizedRoutingCommand) {
                 return Process(command);

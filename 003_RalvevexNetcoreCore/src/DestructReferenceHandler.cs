@@ -1,5 +1,5 @@
 using System;
-using Ralvevex.Netcore.Core.ReferenceCache;
+using Ralvevex.Netcore.Core.ReferenceCaches;
 using Ralvevex.Netcore.Utils;
 
 namespace Ralvevex.Netcore.Core {
@@ -12,7 +12,7 @@ namespace Ralvevex.Netcore.Core {
                     throw new ArgumentException(GetType().Name + " parameters mismatch");
                 }
                 var referenceGuid = (string)command.Payload[0];
-               return !ReferencesCache.GetInstance().DeleteReference(referenceGuid);
+               return !ReferencesCacheStore.Instance.DeleteReference(referenceGuid);
             } catch {
                 throw;
             }

@@ -1,5 +1,5 @@
 using System;
-using Ralvevex.Netcore.Core.NamespaceCache;
+using Ralvevex.Netcore.Core.NamespaceCaches;
 using Ralvevex.Netcore.Utils;
 
 namespace Ralvevex.Netcore.Core
@@ -15,7 +15,7 @@ namespace Ralvevex.Netcore.Core
                     throw new ArgumentException(GetType().Name + " parameters mismatch");
                 }
 
-                var namespaceCacheInstance = NamespaceCache.NamespaceCache.GetInstance();
+                var namespaceCacheInstance = NamespacesCacheStore.Instance;
                 foreach (var namespaceName in command.Payload)
                 {
                     if (namespaceName.GetType() == typeof(string))

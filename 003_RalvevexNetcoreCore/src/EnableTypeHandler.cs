@@ -1,4 +1,5 @@
 using System;
+using Ralvevex.Netcore.Core.TypeCaches;
 using Ralvevex.Netcore.Utils;
 
 namespace Ralvevex.Netcore.Core
@@ -14,7 +15,7 @@ namespace Ralvevex.Netcore.Core
                     throw new ArgumentException(GetType().Name + " parameters mismatch");
                 }
 
-                var typeCacheInstance = TypeCache.TypeCache.GetInstance();
+                var typeCacheInstance = TypesCacheStore.Instance;
                 foreach (var typeName in command.Payload)
                 {
                     if (typeName.GetType() == typeof(string))

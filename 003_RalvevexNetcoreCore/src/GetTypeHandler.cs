@@ -1,6 +1,6 @@
 using System;
-using Ralvevex.Netcore.Core.NamespaceCache;
-using Ralvevex.Netcore.Core.TypeCache;
+using Ralvevex.Netcore.Core.NamespaceCaches;
+using Ralvevex.Netcore.Core.TypeCaches;
 using Ralvevex.Netcore.Utils;
 using System.Collections.Generic;
 using System.Linq;
@@ -10,8 +10,8 @@ namespace Ralvevex.Netcore.Core {
 
         private int requiredParametersCount = 1;
 
-        private NamespaceCache.NamespaceCache namespaceCache = NamespaceCache.NamespaceCache.GetInstance();
-        private TypeCache.TypeCache typeCache = TypeCache.TypeCache.GetInstance();
+        private NamespacesCache namespaceCache = NamespacesCacheStore.Instance;
+        private TypesCache typeCache = TypesCacheStore.Instance;
         
         internal override object Process(Command command) {
             try {
@@ -43,9 +43,9 @@ namespace Ralvevex.Netcore.Core {
                 if (type == null) {
                     throw new ArgumentException(string.Format("Type {0} not found", command.Payload[0].ToString()));
                 }
-                if (namespaceCache.isNamespaceCacheEmpty() == false || typeCache.isTypeCacheEmpty() == false)
+                if (namespaceCache.IsNamespaceCacheEmpty() == false || typeCache.IsTypeCacheEmpty() == false)
                 {
-                    if (namespaceCache.isTypeAllowed(type) == false && typeCache.isTypeAllowed(type) == false)
+                    if (namespaceCache.IsTypeAllowed(type) == false && typeCache.IsTypeAllowed(type) == false)
                     {
                         var allowedNamespaces = String.Join(", ", namespaceCache.GetCachedNamespaces());
                         var allowedTypes = String.Join(", ", typeCache.GetCachedTypes());

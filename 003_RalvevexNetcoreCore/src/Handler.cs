@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
-using Ralvevex.Netcore.Core.ReferenceCache;
+using Ralvevex.Clr.Core;
+using Ralvevex.Netcore.Core.ReferenceCaches;
 using Ralvevex.Netcore.Core.Manipulator;
 using Ralvevex.Netcore.Utils;
 
@@ -15,35 +16,49 @@ namespace Ralvevex.Netcore.Core {
 
         public Handler() {
             handlers.Add(CommandType.Value, new ValueHandler());
-            handlers.Add(CommandType.LoadLibrary, new LoadLibraryHandler());
-            handlers.Add(CommandType.InvokeStaticMethod, new InvokeStaticMethodHandler());
+            handlers.Add(CommandType.LoadLibrary, new Handlers.LoadLibraryHandler());
+            handlers.Add(CommandType.InvokeStaticMethod, new Handlers.InvokeStaticMethodHandler());
             handlers.Add(CommandType.GetStaticField, new GetStaticFieldHandler());
             handlers.Add(CommandType.SetStaticField, new SetStaticFieldHandler());
-            handlers.Add(CommandType.CreateClassInstance, new CreateClassInstanceHandler());
+            handlers.Add(CommandType.CreateClassInstance, new Handlers.CreateClassInstanceHandler());
             handlers.Add(CommandType.GetType, new GetTypeHandler());
             handlers.Add(CommandType.Reference, new ResolveInstanceHandler());
-            handlers.Add(CommandType.Cast, new CastHandler());
-            handlers.Add(CommandType.OptimizedRoutingCommand, new OptimizedRouteHandler());
-            handlers.Add(CommandType.InvokeInstanceMethod, new InvokeInstanceMethodHandler());
+            handlers.Add(CommandType.Cast, new Handlers.CastHandler());
+            handlers.Add(CommandType.OptimizedRoutingCommand, new Handlers.OptimizedRouteHandler());
+            handlers.Add(CommandType.InvokeInstanceMethod, new Handlers.InvokeInstanceMethodHandler());
             handlers.Add(CommandType.GetInstanceField, new GetInstanceFieldHandler());
             handlers.Add(CommandType.SetInstanceField, new SetInstanceFieldHandler());
-            handlers.Add(CommandType.DestructReference, new DestructReferenceHandler());
-            handlers.Add(CommandType.ArrayGetItem, new ArrayGetItemHandler());
-            handlers.Add(CommandType.ArrayGetSize, new ArrayGetSizeHandler());
-            handlers.Add(CommandType.ArrayGetRank, new ArrayGetRankHandler());
-            handlers.Add(CommandType.ArraySetItem, new ArraySetItemHandler());
-            handlers.Add(CommandType.Array, new ArrayHandler());
-            handlers.Add(CommandType.InvokeGenericStaticMethod, new InvokeGenericStaticMethodHandler());
-            handlers.Add(CommandType.InvokeGenericMethod, new InvokeGenericMethodHandler());
+            handlers.Add(CommandType.DestructReference, new Handlers.DestructReferenceHandler());
+            handlers.Add(CommandType.ArrayGetItem, new Handlers.ArrayGetItemHandler());
+            handlers.Add(CommandType.ArrayGetSize, new Handlers.ArrayGetSizeHandler());
+            handlers.Add(CommandType.ArrayGetRank, new Handlers.ArrayGetRankHandler());
+            handlers.Add(CommandType.ArraySetItem, new Handlers.ArraySetItemHandler());
+            handlers.Add(CommandType.Array, new Handlers.ArrayHandler());
+            handlers.Add(CommandType.InvokeGenericStaticMethod, new Handlers.InvokeGenericStaticMethodHandler());
+            handlers.Add(CommandType.InvokeGenericMethod, new Handlers.InvokeGenericMethodHandler());
             handlers.Add(CommandType.GetEnumItem, new GetEnumItemHandler());
             handlers.Add(CommandType.GetEnumName, new GetEnumNameHandler());
             handlers.Add(CommandType.GetEnumValue, new GetEnumValueHandler());
-            handlers.Add(CommandType.CreateRef, new CreateRefHandler());
-            handlers.Add(CommandType.CreateOut, new CreateOutHandler());
+            handlers.Add(CommandType.CreateRef, new Handlers.CreateRefHandler());
+            handlers.Add(CommandType.CreateOut, new Handlers.CreateOutHandler());
             handlers.Add(CommandType.GetRefValue, new GetRefValueHandler());
-            handlers.Add(CommandType.EnableNamespace, new EnableNamespaceHandler());
-            handlers.Add(CommandType.EnableType, new EnableTypeHandler());
-            handlers.Add(CommandType.CreateNull, new CreateNullHandler());
+            handlers.Add(CommandType.EnableNamespace, new Handlers.EnableNamespaceHandler());
+            handlers.Add(CommandType.EnableType, new Handlers.EnableTypeHandler());
+            handlers.Add(CommandType.CreateNull, new Handlers.CreateNullHandler());
+            handlers.Add(CommandType.InvokeDelegate, new InvokeDelegateHandler());
+            handlers.Add(CommandType.ConvertType, new Handlers.ConvertTypeHandler());
+            handlers.Add(CommandType.AddEventListener, new Handlers.AddEventListenerHandler());
+            handlers.Add(CommandType.PassDelegate, new PassDelegateHandler());
+            handlers.Add(CommandType.GetInstanceMethodAsDelegate, new GetInstanceMethodAsDelegateHandler());
+            handlers.Add(CommandType.GetStaticMethodAsDelegate, new GetStaticMethodAsDelegateHandler());
+            handlers.Add(CommandType.GetAsyncOperationResult, new Handlers.GetAsyncOperationResultHandler());
+            handlers.Add(CommandType.RegisterForUpdate, new Handlers.RegisterForUpdateHandler());
+            handlers.Add(CommandType.Plugin, new Handlers.PluginWrapperHandler());
+            handlers.Add(CommandType.ArrayReference, new Handlers.ArrayReferenceHandler());
+            handlers.Add(CommandType.AsKwargs, new Handlers.AsKwargsHandler());
+            handlers.Add(CommandType.Exception, new Handlers.ExceptionHandler());
+            handlers.Add(CommandType.GenerateLib, new Handlers.GenerateLibHandler());
+            handlers.Add(CommandType.InvokeGlobalFunction, new Handlers.InvokeGlobalFunctionHandler());
 
             manipulators.Add(new RefOutManipulator());
             manipulators.Add(new JNullManipulator());
@@ -86,7 +101,7 @@ namespace Ralvevex.Netcore.Core {
                 return Command.CreateResponse(response, runtime);
                 
             }
-            return Command.CreateReference(Core.ReferenceCache.ReferencesCache.GetInstance().CacheReference(response),
+            return Command.CreateReference(ReferencesCacheStore.Instance.CacheReference(response),
                 runtime);
         }
         

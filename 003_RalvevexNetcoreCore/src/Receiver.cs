@@ -1,5 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 using Ralvevex.Netcore.Core.Protocol;
+using Ralvevex.Netcore.Core.SetupRunners;
 using Ralvevex.Netcore.Utils.ConnectionData;
 
 namespace Ralvevex.Netcore.Core
@@ -12,6 +13,10 @@ namespace Ralvevex.Netcore.Core
         private IConnectionData connectionData = new InMemoryConnectionData();
         public Receiver()
         {
+            if (!SetupResolver.IsCalled)
+            {
+                SetupResolver.Resolve();
+            }
             interpreter = new Interpreter();
             commandSerializer = new Ralvevex.Netcore.Core.Protocol.CommandSerializer();
         }

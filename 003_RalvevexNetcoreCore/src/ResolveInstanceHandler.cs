@@ -1,6 +1,6 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
-using Ralvevex.Netcore.Core.ReferenceCache;
+using Ralvevex.Netcore.Core.ReferenceCaches;
 using Ralvevex.Netcore.Utils;
 
 namespace Ralvevex.Netcore.Core
@@ -23,7 +23,7 @@ namespace Ralvevex.Netcore.Core
                 }
                 string parameterValueReference = (string) ((object[])command.Payload)[0];
                 // Resolution goes through the process-wide cache singleton.
-                return ReferencesCache.GetInstance().ResolveReference(parameterValueReference);
+                return ReferencesCacheStore.Instance.ResolveReference(parameterValueReference);
             }
             catch
             {

@@ -14,6 +14,6 @@ internal class ConvertTypeHandler : AbstractHandler
 
         var jTypeName = (String)((object[])command.Payload)[0];
 
-        return TypesHandler.ConvertJTypeToType(jTypeName);
+        return TypesConverter.ConvertJTypeToType(jTypeName);
     }
 }

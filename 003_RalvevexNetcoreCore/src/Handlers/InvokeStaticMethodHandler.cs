@@ -3,8 +3,6 @@ using System.Linq;
 using System.Reflection;
 using Ralvevex.Netcore.Core.Handlers.Abstracts;
 using Ralvevex.Netcore.Core.Manipulator;
-using Ralvevex.Netcore.Core.Transmitters;
-using Ralvevex.Netcore.Core.Utils.Caches;
 using Ralvevex.Netcore.Utils;
 using Ralvevex.Netcore.Utils.ConnectionData;
 

@@ -1,6 +1,5 @@
 using Ralvevex.Netcore.Core.Handlers.Abstracts;
 using Ralvevex.Netcore.Core.Manipulator;
-using Ralvevex.Netcore.Core.Utils.ConnectionData;
 using Ralvevex.Netcore.Utils;
 using Ralvevex.Netcore.Utils.ConnectionData;
 using Ralvevex.Netcore.Utils.Exceptions;

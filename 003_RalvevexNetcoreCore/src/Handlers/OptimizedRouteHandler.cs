@@ -1,5 +1,4 @@
 using Ralvevex.Netcore.Core.Handlers.Abstracts;
-using Ralvevex.Netcore.Core.Transmitters;
 using Ralvevex.Netcore.Utils;
 
 namespace Ralvevex.Netcore.Core.Handlers

@@ -1,5 +1,4 @@
 using Ralvevex.Netcore.Core.Handlers.Abstracts;
-using Ralvevex.Netcore.Core.Interpreters;
 using Ralvevex.Netcore.Utils;
 using Ralvevex.Netcore.Utils.Exceptions;
 using System;

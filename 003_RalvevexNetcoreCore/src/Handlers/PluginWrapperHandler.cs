@@ -1,10 +1,8 @@
 using Ralvevex.Netcore.Core.Handlers.Abstracts;
-using Ralvevex.Netcore.Core.PluginInjection;
 using Ralvevex.Netcore.Plugins.ExecutionContexts;
 using Ralvevex.Netcore.Plugins.Interfaces;
 using Ralvevex.Netcore.Plugins.Registries;
 using Ralvevex.Netcore.Utils;
-using Ralvevex.Netcore.Core.Utils.ConnectionData;
 
 namespace Ralvevex.Netcore.Core.Handlers
 {

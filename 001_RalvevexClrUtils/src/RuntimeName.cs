@@ -3,7 +3,7 @@ namespace Ralvevex.Clr.Utils
     /// <summary>
     /// Byte-backed; values cross runtimes, so never renumber existing members.
     /// </summary>
-    public enum Runtime : byte
+    public enum RuntimeName : byte
     {
         Clr = 0,
         Go = 1,
@@ -12,6 +12,8 @@ namespace Ralvevex.Clr.Utils
         Perl = 4,
         Python = 5,
         Ruby = 6,
-        Nodejs = 7
+        Nodejs = 7,
+        Lua = 8,
+        MOCK = 9
     }
 }

@@ -1,0 +1,55 @@
+namespace Ralvevex.Clr.Utils
+{
+    /// <summary>
+    /// Byte-backed; values cross runtimes, so never renumber existing members.
+    /// </summary>
+    public enum CommandType : byte
+    {
+        Value = 0,
+        LoadLibrary = 1,
+        InvokeStaticMethod = 2,
+        GetStaticField = 3,
+        SetStaticField = 4,
+        CreateClassInstance = 5,
+        GetType = 6,
+        Reference = 7,
+        Cast = 8,
+        OptimizedRoutingCommand = 9,
+        InvokeInstanceMethod = 10,
+        GetInstanceField = 11,
+        SetInstanceField = 12,
+        DestructReference = 13,
+        ArrayGetItem = 14,
+        ArrayGetSize = 15,
+        ArrayGetRank = 16,
+        ArraySetItem = 17,
+        Array = 18,
+        RetrieveArray = 19,
+        InvokeGenericStaticMethod = 20,
+        InvokeGenericMethod = 21,
+        GetEnumItem = 22,
+        GetEnumName = 23,
+        GetEnumValue = 24,
+        CreateRef = 25,
+        CreateOut = 26,
+        GetRefValue = 27,
+        EnableNamespace = 28,
+        EnableType = 29,
+        CreateNull = 30,
+        Exception = 31,
+        InvokeDelegate = 32,
+        Callback = InvokeDelegate,
+        ConvertType = 33,
+        AddEventListener = 34,
+        PassDelegate = 35,
+        GetInstanceMethodAsDelegate = 36,
+        GetStaticMethodAsDelegate = 37,
+        GetAsyncOperationResult = 38,
+        RegisterForUpdate = 39,
+        Plugin = 40,
+        ArrayReference = 41,
+        AsKwargs = 42,
+        GenerateLib = 43,
+        InvokeGlobalFunction = 44
+    }
+}

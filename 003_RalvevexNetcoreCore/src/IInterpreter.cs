@@ -1,0 +1,7 @@
+namespace Ralvevex.Netcore.Core
+{
+    public interface IInterpreter
+    {
+        Command Process(byte[] byteArray);
+    }
+}

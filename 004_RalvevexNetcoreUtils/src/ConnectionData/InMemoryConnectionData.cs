@@ -1,0 +1,9 @@
+namespace Ralvevex.Netcore.Utils.ConnectionData
+{
+    public class InMemoryConnectionData : ConnectionData
+    {
+        public InMemoryConnectionData() : base(ConnectionType.InMemory, "")
+        {
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace Ralvevex.Netcore.Utils.Exceptions
+{
+    public class AssemblyLoadException : Exception
+    {
+        public AssemblyLoadException(string message) : base(message)
+        {
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace Ralvevex.Netcore.Utils.Exceptions
+{
+    public class MethodNotFoundException : Exception
+    {
+        public MethodNotFoundException(string message) : base(message)
+        {
+        }
+    }
+}

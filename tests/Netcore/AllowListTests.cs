@@ -1,0 +1,32 @@
+using Ralvevex.Netcore.Core.NamespaceCaches;
+using Ralvevex.Netcore.Core.TypeCaches;
+using Xunit;
+using static Ralvevex.Tests.Netcore.Bridge;
+
+namespace Ralvevex.Tests.Netcore
+{
+    [Collection(Serial.Name)]
+    public class AllowListTests
+    {
+        [Fact]
+        public void EnabledNamespacesAndTypesRestrictGetType()
+        {
+            try
+            {
+                Assert.Equal(0, Send(CommandType.EnableNamespace, "^System\\.Text$").Payload[0]);
+
+                Assert.Contains("Type System.Math not allowed", Error(Send(TypeOf("System.Math"))));
+                Assert.Equal(CommandType.Reference, Send(TypeOf("System.Text.StringBuilder")).CommandType);
+
+                Assert.Equal(0, Send(CommandType.EnableType, "^System\\.Math$").Payload[0]);
+                Assert.Equal(7, Send(CommandType.InvokeStaticMethod, TypeOf("System.Math"), "Max", 3, 7).Payload[0]);
+                Assert.Contains("not allowed", Error(Send(TypeOf("System.IO.File"))));
+            }
+            finally
+            {
+                NamespacesCacheStore.Instance.ClearCache();
+                TypesCacheStore.Instance.ClearCache();
+            }
+        }
+    }
+}
