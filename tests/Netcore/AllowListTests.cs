@@ -13,13 +13,13 @@ namespace Ralvevex.Tests.Netcore
         {
             try
             {
-                Assert.Equal(0, Send(CommandType.EnableNamespace, "^System\\.Text$").Payload[0]);
+                Assert.Equal(0, Result(CommandType.EnableNamespace, "^System\\.Text$"));
 
                 Assert.Contains("Type System.Math not allowed", Error(Send(TypeOf("System.Math"))));
                 Assert.Equal(CommandType.Reference, Send(TypeOf("System.Text.StringBuilder")).CommandType);
 
-                Assert.Equal(0, Send(CommandType.EnableType, "^System\\.Math$").Payload[0]);
-                Assert.Equal(7, Send(CommandType.InvokeStaticMethod, TypeOf("System.Math"), "Max", 3, 7).Payload[0]);
+                Assert.Equal(0, Result(CommandType.EnableType, "^System\\.Math$"));
+                Assert.Equal(7, Result(CommandType.InvokeStaticMethod, TypeOf("System.Math"), "Max", 3, 7));
                 Assert.Contains("not allowed", Error(Send(TypeOf("System.IO.File"))));
             }
             finally

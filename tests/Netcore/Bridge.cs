@@ -20,6 +20,16 @@ namespace Ralvevex.Tests.Netcore
             return Send(Make(commandType, payload));
         }
 
+        /// <summary>
+        /// The value of a Value reply.
+        /// </summary>
+        public static object Result(CommandType commandType, params object[] payload)
+        {
+            var reply = Send(commandType, payload);
+            Xunit.Assert.True(reply.CommandType == CommandType.Value, reply.ToString());
+            return reply.Payload[0];
+        }
+
         public static Command Make(CommandType commandType, params object[] payload)
         {
             return new Command(RuntimeName.Netcore, commandType, payload);

@@ -32,12 +32,12 @@ namespace Ralvevex.Tests.Netcore
         [Fact]
         public void LoadLibraryByNameAndByPath()
         {
-            Assert.Equal(0, Send(CommandType.LoadLibrary, "System.Web.HttpUtility").Payload[0]);
+            Assert.Equal(0, Result(CommandType.LoadLibrary, "System.Web.HttpUtility"));
             Assert.Equal(CommandType.Reference, Send(TypeOf("System.Web.HttpUtility")).CommandType);
 
             var path = Path.Combine(AppContext.BaseDirectory, "SetupHost.dll");
-            Assert.Equal(0, Send(CommandType.LoadLibrary, path).Payload[0]);
-            Assert.Equal(0, Send(CommandType.LoadLibrary, path).Payload[0]);
+            Assert.Equal(0, Result(CommandType.LoadLibrary, path));
+            Assert.Equal(0, Result(CommandType.LoadLibrary, path));
             Assert.Equal(CommandType.Reference, Send(TypeOf("Ralvevex.Tests.SetupHost.Setup")).CommandType);
 
             var missing = Send(CommandType.LoadLibrary, Path.Combine(AppContext.BaseDirectory, "Missing.dll"));
@@ -57,16 +57,17 @@ namespace Ralvevex.Tests.Netcore
         [Fact]
         public void StaticMethodsAndFields()
         {
-            Assert.Equal(7, Send(CommandType.InvokeStaticMethod, TypeOf("System.Math"), "Max", 3, 7).Payload[0]);
-            Assert.Equal("Hello, Ann", Send(CommandType.InvokeStaticMethod, TypeOf(SampleType), "Greet", "Ann").Payload[0]);
-            Assert.Equal("Hi, Ann", Send(CommandType.InvokeStaticMethod, TypeOf(SampleType), "Greet", "Ann", "Hi").Payload[0]);
+            Assert.Equal(7, Result(CommandType.InvokeStaticMethod, TypeOf("System.Math"), "Max", 3, 7));
+            Assert.Equal("Hello, Ann", Result(CommandType.InvokeStaticMethod, TypeOf(SampleType), "Greet", "Ann"));
+            Assert.Equal("Hi, Ann", Result(CommandType.InvokeStaticMethod, TypeOf(SampleType), "Greet", "Ann", "Hi"));
 
-            Assert.Equal(0, Send(CommandType.SetStaticField, TypeOf(SampleType), "StaticField", 11).Payload[0]);
-            Assert.Equal(11, Send(CommandType.GetStaticField, TypeOf(SampleType), "StaticField").Payload[0]);
-            Assert.Equal(0, Send(CommandType.SetStaticField, TypeOf(SampleType), "StaticProperty", "changed").Payload[0]);
-            Assert.Equal("changed", Send(CommandType.GetStaticField, TypeOf(SampleType), "StaticProperty").Payload[0]);
+            Assert.Equal(0, Result(CommandType.SetStaticField, TypeOf(SampleType), "StaticField", 11));
+            Assert.Equal(11, Result(CommandType.GetStaticField, TypeOf(SampleType), "StaticField"));
+            Assert.Equal(0, Result(CommandType.SetStaticField, TypeOf(SampleType), "StaticProperty", "changed"));
+            Assert.Equal("changed", Result(CommandType.GetStaticField, TypeOf(SampleType), "StaticProperty"));
             Assert.Contains("Available fields", Error(Send(CommandType.GetStaticField, TypeOf(SampleType), "Nothing")));
 
+            Assert.Contains("InvokeStaticMethodHandler parameters mismatch", Error(Send(CommandType.InvokeStaticMethod, TypeOf("System.Math"))));
             var wrongName = Error(Send(CommandType.InvokeStaticMethod, TypeOf("System.Math"), "Maximum", 3, 7));
             Assert.Contains("Method Maximum not found in class Math", wrongName);
             Assert.Contains("Max(Int32 val1, Int32 val2)", wrongName);
@@ -77,12 +78,12 @@ namespace Ralvevex.Tests.Netcore
         {
             var sample = NewSample(5, "five");
 
-            Assert.Equal(7, Send(CommandType.InvokeInstanceMethod, sample, "Add", 2).Payload[0]);
-            Assert.Equal(0, Send(CommandType.SetInstanceField, sample, "Field", 9).Payload[0]);
-            Assert.Equal(9, Send(CommandType.GetInstanceField, sample, "Field").Payload[0]);
-            Assert.Equal("five", Send(CommandType.GetInstanceField, sample, "Name").Payload[0]);
-            Assert.Equal(0, Send(CommandType.SetInstanceField, sample, "Name", "nine").Payload[0]);
-            Assert.Equal("nine", Send(CommandType.GetInstanceField, sample, "Name").Payload[0]);
+            Assert.Equal(7, Result(CommandType.InvokeInstanceMethod, sample, "Add", 2));
+            Assert.Equal(0, Result(CommandType.SetInstanceField, sample, "Field", 9));
+            Assert.Equal(9, Result(CommandType.GetInstanceField, sample, "Field"));
+            Assert.Equal("five", Result(CommandType.GetInstanceField, sample, "Name"));
+            Assert.Equal(0, Result(CommandType.SetInstanceField, sample, "Name", "nine"));
+            Assert.Equal("nine", Result(CommandType.GetInstanceField, sample, "Name"));
             Assert.Contains("Available properties", Error(Send(CommandType.SetInstanceField, sample, "Nothing", 1)));
 
             Assert.Equal(CommandType.Value, Send(CommandType.DestructReference, sample.Payload[0]).CommandType);
@@ -93,31 +94,31 @@ namespace Ralvevex.Tests.Netcore
         public void ArraysListsAndDictionaries()
         {
             var array = Ref(Send(CommandType.Array, 1, 2, 3));
-            Assert.Equal(2, Send(CommandType.ArrayGetItem, array, 1).Payload[0]);
-            Assert.Equal(0, Send(CommandType.ArraySetItem, array, 1, 20).Payload[0]);
-            Assert.Equal(3, Send(CommandType.ArrayGetSize, array).Payload[0]);
-            Assert.Equal(1, Send(CommandType.ArrayGetRank, array).Payload[0]);
+            Assert.Equal(2, Result(CommandType.ArrayGetItem, array, 1));
+            Assert.Equal(0, Result(CommandType.ArraySetItem, array, 1, 20));
+            Assert.Equal(3, Result(CommandType.ArrayGetSize, array));
+            Assert.Equal(1, Result(CommandType.ArrayGetRank, array));
             var retrieved = Send(CommandType.RetrieveArray, array);
             Assert.Equal(CommandType.Array, retrieved.CommandType);
             Assert.Equal(new object[] { 1, 20, 3 }, retrieved.Payload);
 
             var grid = Ref(Send(CommandType.InvokeStaticMethod, TypeOf("System.Array"), "CreateInstance", TypeOf("System.Int32"), 2, 3));
-            Assert.Equal(0, Send(CommandType.ArraySetItem, grid, Make(CommandType.Array, 1, 2), 9).Payload[0]);
-            Assert.Equal(9, Send(CommandType.ArrayGetItem, grid, 1, 2).Payload[0]);
-            Assert.Equal(3, Send(CommandType.ArrayGetSize, grid, 1).Payload[0]);
-            Assert.Equal(6, Send(CommandType.ArrayGetSize, grid).Payload[0]);
-            Assert.Equal(2, Send(CommandType.ArrayGetRank, grid).Payload[0]);
+            Assert.Equal(0, Result(CommandType.ArraySetItem, grid, Make(CommandType.Array, 1, 2), 9));
+            Assert.Equal(9, Result(CommandType.ArrayGetItem, grid, 1, 2));
+            Assert.Equal(3, Result(CommandType.ArrayGetSize, grid, 1));
+            Assert.Equal(6, Result(CommandType.ArrayGetSize, grid));
+            Assert.Equal(2, Result(CommandType.ArrayGetRank, grid));
 
             var list = Ref(Send(CommandType.CreateClassInstance, TypeOf("System.Collections.Generic.List`1", TypeOf("System.Int32"))));
             Send(CommandType.InvokeInstanceMethod, list, "Add", 5);
-            Assert.Equal(0, Send(CommandType.ArraySetItem, list, 0, 6).Payload[0]);
-            Assert.Equal(6, Send(CommandType.ArrayGetItem, list, 0).Payload[0]);
-            Assert.Equal(1, Send(CommandType.ArrayGetSize, list).Payload[0]);
+            Assert.Equal(0, Result(CommandType.ArraySetItem, list, 0, 6));
+            Assert.Equal(6, Result(CommandType.ArrayGetItem, list, 0));
+            Assert.Equal(1, Result(CommandType.ArrayGetSize, list));
 
             var dictionary = Ref(Send(CommandType.CreateClassInstance,
                 TypeOf("System.Collections.Generic.Dictionary`2", TypeOf("System.String"), TypeOf("System.Int32"))));
-            Assert.Equal(0, Send(CommandType.ArraySetItem, dictionary, "a", 1).Payload[0]);
-            Assert.Equal(1, Send(CommandType.ArrayGetItem, dictionary, "a").Payload[0]);
+            Assert.Equal(0, Result(CommandType.ArraySetItem, dictionary, "a", 1));
+            Assert.Equal(1, Result(CommandType.ArrayGetItem, dictionary, "a"));
             Assert.Contains("Cannot get element", Error(Send(CommandType.ArrayGetItem, "text", 0)));
         }
 
@@ -127,22 +128,22 @@ namespace Ralvevex.Tests.Netcore
             var byName = Send(CommandType.GetEnumItem, TypeOf("System.DayOfWeek"), "Friday");
             var byValue = Send(CommandType.GetEnumItem, TypeOf("System.DayOfWeek"), 2);
 
-            Assert.Equal("Friday", Send(CommandType.GetEnumName, Ref(byName)).Payload[0]);
-            Assert.Equal(5, Send(CommandType.GetEnumValue, Ref(byName)).Payload[0]);
-            Assert.Equal("Tuesday", Send(CommandType.GetEnumName, Ref(byValue)).Payload[0]);
+            Assert.Equal("Friday", Result(CommandType.GetEnumName, Ref(byName)));
+            Assert.Equal(5, Result(CommandType.GetEnumValue, Ref(byName)));
+            Assert.Equal("Tuesday", Result(CommandType.GetEnumName, Ref(byValue)));
             Assert.Contains("Enum", Error(Send(CommandType.GetEnumName, "Friday")));
         }
 
         [Fact]
         public void CastAndConvertType()
         {
-            Assert.Equal(4, Send(CommandType.Cast, TypeOf("System.Int32"), 3.7).Payload[0]);
+            Assert.Equal(4, Result(CommandType.Cast, TypeOf("System.Int32"), 3.7));
 
             var ints = Send(CommandType.Cast, TypeOf("System.Int32[]"), Make(CommandType.Array, 1.2, 2.0));
             Assert.Equal(new object[] { 1, 2 }, Send(CommandType.RetrieveArray, Ref(ints)).Payload);
 
             var intType = Send(CommandType.ConvertType, "Int");
-            Assert.Equal("System.Int32", Send(CommandType.GetInstanceField, Ref(intType), "FullName").Payload[0]);
+            Assert.Equal("System.Int32", Result(CommandType.GetInstanceField, Ref(intType), "FullName"));
             Assert.Contains("Unknown type Decimal", Error(Send(CommandType.ConvertType, "Decimal")));
         }
 

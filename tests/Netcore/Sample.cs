@@ -89,6 +89,11 @@ namespace Ralvevex.Tests.Netcore
             EventValue = value;
         }
 
+        public static void Notice(object sender, int value)
+        {
+            EventValue = value;
+        }
+
         public static Task<int> AnswerAsync()
         {
             return Task.Run(() => 42);

@@ -21,7 +21,8 @@ namespace Ralvevex.Netcore.Core.Handlers
                 if (taskType.IsGenericType)
                 {
                     var resultProperty = taskType.GetProperty("Result");
-                    if (resultProperty != null)
+                    // An async Task method's task is a Task<VoidTaskResult>, whose result is no value.
+                    if (resultProperty != null && resultProperty.PropertyType.IsVisible)
                     {
                         var result = resultProperty.GetValue(task);
                         return result;
