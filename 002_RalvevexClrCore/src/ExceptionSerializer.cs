@@ -52,9 +52,6 @@ namespace Ralvevex.Clr.Core
                 stackTraceMethods.Append(frameMethod);
                 stackTraceLines.Append(frameLineNumber);
                 stackTraceFiles.Append(frameFile);
-                // No separator follows the last frame. With two kept frames A and B, the class
-                // list reads "A|B".
-                if (i == localStackTrace.FrameCount - 1) continue;
                 stackTraceClasses.Append("|");
                 stackTraceMethods.Append("|");
                 stackTraceLines.Append("|");

@@ -36,15 +36,24 @@ namespace Ralvevex.Tests.Clr
         }
 
         [Fact]
-        public void UnmappedExceptionBecomesAPlainException()
+        public void UnmappedExceptionBecomesAPlainExceptionWithItsOnlyFrame()
         {
-            var serialized = ExceptionSerializer.serializeException(new FormatException("bad format"),
-                new Command(RuntimeName.Clr, CommandType.Value));
+            Command serialized;
+            try
+            {
+                throw new FormatException("bad format");
+            }
+            catch (FormatException e)
+            {
+                serialized = ExceptionSerializer.serializeException(e, new Command(RuntimeName.Clr, CommandType.Value));
+            }
 
             var rebuilt = ExceptionThrower.throwException(serialized);
 
             Assert.Equal(typeof(Exception), rebuilt.GetType());
             Assert.StartsWith("bad format", rebuilt.Message);
+            Assert.Contains("at " + typeof(ExceptionTests).FullName + "." + nameof(UnmappedExceptionBecomesAPlainExceptionWithItsOnlyFrame) + "()",
+                rebuilt.Message);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

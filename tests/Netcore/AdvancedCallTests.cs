@@ -19,6 +19,40 @@ namespace Ralvevex.Tests.Netcore
             Assert.Equal(CommandType.Value, reply.CommandType);
             Assert.Equal(15, Result(CommandType.GetRefValue, refValue));
             Assert.Equal(10, Result(CommandType.GetRefValue, outValue));
+
+            var bumped = Ref(Send(CommandType.CreateRef, 1));
+            Send(CommandType.InvokeStaticMethod, TypeOf(SampleType), "Bump", bumped, 2);
+            Assert.Equal(3, Result(CommandType.GetRefValue, bumped));
+            Send(CommandType.InvokeStaticMethod, TypeOf(SampleType), "Bump", bumped);
+            Assert.Equal(8, Result(CommandType.GetRefValue, bumped));
+
+            Send(CommandType.InvokeStaticMethod, TypeOf(SampleType), "Missing", bumped);
+            Assert.Equal("Hello, x", Result(CommandType.InvokeStaticMethod, TypeOf(SampleType), "Greet", "x"));
+            Assert.Equal(8, Result(CommandType.GetRefValue, bumped));
+        }
+
+        [Fact]
+        public void RefArgumentsOfACallMadeInsideAnotherAreKeptApart()
+        {
+            var inside = Send(CommandType.GetStaticMethodAsDelegate, TypeOf(typeof(AdvancedCallTests).FullName), nameof(BumpInside), TypeOf("System.Int32"));
+            var passed = Send(CommandType.PassDelegate, inside.Payload[0], (int)RuntimeName.Netcore, TypeOf("System.Int32"), TypeOf("System.Int32"));
+            var around = Ref(Send(CommandType.CreateRef, 1));
+
+            Send(CommandType.InvokeStaticMethod, TypeOf(SampleType), "BumpAround", around, Ref(passed));
+
+            Assert.Equal(1 + 5 + 6, Result(CommandType.GetRefValue, around));
+        }
+
+        /// <summary>
+        /// Runs while BumpAround is under way on the same thread: a ref call that succeeds and one
+        /// that fails.
+        /// </summary>
+        public static int BumpInside(int by)
+        {
+            var inner = Ref(Send(CommandType.CreateRef, 1));
+            Send(CommandType.InvokeStaticMethod, TypeOf(SampleType), "Bump", inner);
+            Send(CommandType.InvokeStaticMethod, TypeOf(SampleType), "Missing", inner);
+            return by + (int)Result(CommandType.GetRefValue, inner);
         }
 
         [Fact]

@@ -54,6 +54,16 @@ namespace Ralvevex.Tests.Netcore
             value += 10;
         }
 
+        public static void Bump(ref int value, int by = 5)
+        {
+            value += by;
+        }
+
+        public static void BumpAround(ref int value, Func<int, int> function, int by = 5)
+        {
+            value += function(by);
+        }
+
         public static string Describe(string value)
         {
             return "string";

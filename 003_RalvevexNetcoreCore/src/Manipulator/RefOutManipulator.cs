@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using Ralvevex.Netcore.Core.TargetWrapper;
 
 namespace Ralvevex.Netcore.Core.Manipulator
@@ -12,10 +12,13 @@ namespace Ralvevex.Netcore.Core.Manipulator
     /// </summary>
     public class RefOutManipulator : IManipulator
     {
-        // Keyed by the argument array that the call receives, so nested and parallel calls keep
-        // their own wrappers.
-        private static readonly ConditionalWeakTable<object[], Dictionary<int, ITargetWrapper>> Wrappers =
-            new ConditionalWeakTable<object[], Dictionary<int, ITargetWrapper>>();
+        // The calls under way on this thread, innermost last, each with the argument array it
+        // received, so parallel calls keep their own wrappers and a nested call finds its own.
+        [ThreadStatic]
+        private static List<KeyValuePair<object[], Dictionary<int, ITargetWrapper>>> wrappersOfCalls;
+
+        private static List<KeyValuePair<object[], Dictionary<int, ITargetWrapper>>> Calls =>
+            wrappersOfCalls ??= new List<KeyValuePair<object[], Dictionary<int, ITargetWrapper>>>();
 
         public void PreExecutionManipulation(object[] args, Type[] argsTypes, ParameterModifier modifier)
         {
@@ -31,20 +34,47 @@ namespace Ralvevex.Netcore.Core.Manipulator
             }
             if (wrappers.Count > 0)
             {
-                Wrappers.AddOrUpdate(args, wrappers);
+                Calls.Add(new KeyValuePair<object[], Dictionary<int, ITargetWrapper>>(args, wrappers));
             }
         }
 
+        /// <summary>
+        /// The arguments given are the array the call received or a longer copy of it with the
+        /// defaults filled in, in which the received arguments keep their positions. Among the
+        /// copies, a call whose other arguments are found in place comes before one that had
+        /// only ref and out arguments.
+        /// </summary>
         public void PostExecutionManipulation(object[] args)
         {
-            if (Wrappers.TryGetValue(args, out var wrappers))
+            var calls = Calls;
+            var index = calls.FindLastIndex(call => call.Key == args);
+            if (index < 0)
             {
-                foreach (var wrapper in wrappers)
-                {
-                    wrapper.Value.SetTarget(args[wrapper.Key]);
-                }
-                Wrappers.Remove(args);
+                index = calls.FindLastIndex(call => call.Key.Length > call.Value.Count && IsCopiedInto(call, args));
             }
+            if (index < 0)
+            {
+                index = calls.FindLastIndex(call => IsCopiedInto(call, args));
+            }
+            if (index < 0)
+            {
+                return;
+            }
+            foreach (var wrapper in calls[index].Value)
+            {
+                wrapper.Value.SetTarget(args[wrapper.Key]);
+            }
+            // Calls made inside this one that are still listed never came back: they failed.
+            calls.RemoveRange(index, calls.Count - index);
+        }
+
+        private static bool IsCopiedInto(KeyValuePair<object[], Dictionary<int, ITargetWrapper>> call, object[] args)
+        {
+            // A by-ref parameter has the wrapper's type, so what the call wrote there is of it.
+            return args.Length > call.Key.Length && Enumerable.Range(0, call.Key.Length).All(i =>
+                call.Value.TryGetValue(i, out var wrapper)
+                    ? args[i] == null || wrapper.TargetType.IsInstanceOfType(args[i])
+                    : ReferenceEquals(call.Key[i], args[i]));
         }
     }
 }
