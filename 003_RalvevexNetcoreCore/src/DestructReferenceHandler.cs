@@ -12,7 +12,7 @@ namespace Ralvevex.Netcore.Core {
                     throw new ArgumentException(GetType().Name + " parameters mismatch");
                 }
                 var referenceGuid = (string)command.Payload[0];
-               return !ReferencesCacheStore.Instance.DeleteReference(referenceGuid);
+               return ReferencesCacheStore.Instance.DeleteReference(referenceGuid);
             } catch {
                 throw;
             }

@@ -11,7 +11,7 @@ namespace Ralvevex.Netcore.Core {
                     throw new ArgumentException(GetType().Name + " parameters mismatch");
                 }
                 if (command.Payload[0] is Enum) {
-                    return (int)command.Payload[0];
+                    return Convert.ToInt32(command.Payload[0]);
                 }
                 throw new ArgumentException(string.Format("Enum {0} not found", command.Payload[0].ToString()));
             } catch {

@@ -66,7 +66,7 @@ namespace Ralvevex.Netcore.Core
                 });
 
                 // Try to get the method using the exact argument types
-                method = type.GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public, null, argsType, null);
+                method = type.GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public, null, argsType, new[] { modifier });
 
                 // If the exact method is not found, try to find a method that matches based on the number of arguments
                 if (method == null)
@@ -98,8 +98,8 @@ namespace Ralvevex.Netcore.Core
                 Delegate func;
                 if (method.ReturnType == typeof(void))
                 {
-                    // If the method returns void, use ActionType with the actual parameter types
-                    func = Delegate.CreateDelegate(Expression.GetActionType(argsType), instance, method);
+                    // If the method returns void, use an Action with the actual parameter types, or a custom delegate type for by-ref or many parameters
+                    func = Delegate.CreateDelegate(Expression.GetDelegateType(argsType.Concat(new Type[] { typeof(void) }).ToArray()), instance, method);
                 }
                 else
                 {

@@ -83,13 +83,13 @@ namespace Ralvevex.Netcore.Core
                 Delegate func;
                 if (method.ReturnType == typeof(void))
                 {
-                    // If the method returns void, use ActionType with the actual parameter types
-                    func = Delegate.CreateDelegate(Expression.GetActionType(argsType), method);
+                    // If the method returns void, use an Action with the actual parameter types, or a custom delegate type for by-ref or many parameters
+                    func = Delegate.CreateDelegate(Expression.GetDelegateType(argsType.Concat(new Type[] { typeof(void) }).ToArray()), method);
                 }
                 else
                 {
-                    // If the method returns a value, use FuncType with the actual parameter types and return type
-                    func = Delegate.CreateDelegate(Expression.GetFuncType(argsType.Concat(new Type[] { method.ReturnType }).ToArray()), method);
+                    // If the method returns a value, use a Func with the actual parameter types and return type, or a custom delegate type
+                    func = Delegate.CreateDelegate(Expression.GetDelegateType(argsType.Concat(new Type[] { method.ReturnType }).ToArray()), method);
                 }
 
                 return func;

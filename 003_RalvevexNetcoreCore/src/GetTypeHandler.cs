@@ -33,7 +33,7 @@ namespace Ralvevex.Netcore.Core {
                         break;
                     default:
                         throw new ArgumentException(string.Format("Cannot get type {0}",
-                            command.Payload[0].ToString()));
+                            command.Payload[0]));
                 }
 
                 if (type != null && type.IsGenericType && command.Payload.Length > 1) {

@@ -44,7 +44,7 @@ namespace Ralvevex.Netcore.Core
                     }
                     // Stored with a trailing separator so the resolver below can find dependencies
                     // next to the loaded file.
-                    libraryDirectory_ = Path.GetDirectoryName(libraryPath_) + Path.DirectorySeparatorChar;
+                    libraryDirectory_ = Path.GetDirectoryName(Path.GetFullPath(libraryPath_)) + Path.DirectorySeparatorChar;
                     LoadAssemblyFromDll(libraryPath_);
                 }
                 else

@@ -39,7 +39,7 @@ namespace Ralvevex.Netcore.Core
                 {
                     var response = GetResponse(executeCall);
                     var firstElement = ConvertFirstElement(response, returnType);
-                    block = Expression.Block(executeCall, firstElement);
+                    block = Expression.Block(firstElement);
                 }
                 var delegateType = CreateDelegateType(parameters, returnType);
                 return CompileLambda(delegateType, block, parameters);

@@ -45,7 +45,7 @@ namespace Ralvevex.Netcore.Core
                     // Thrown with no message only to reach the listing handler below.
                     throw new ArgumentException();
                 }
-                catch (ArgumentException e)
+                catch (ArgumentException) when (instance.GetType().GetField(fieldName) == null && instance.GetType().GetProperty(fieldName) == null)
                 {
                     var fields = instance.GetType().GetFields();
                     var properties = instance.GetType().GetProperties();

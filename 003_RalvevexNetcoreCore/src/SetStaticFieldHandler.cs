@@ -44,7 +44,7 @@ namespace Ralvevex.Netcore.Core
                     // Thrown only to reach the handler that lists the available members.
                     throw new ArgumentException();
                 }
-                catch (ArgumentException e)
+                catch (ArgumentException) when (type.GetField(fieldName) == null && type.GetProperty(fieldName) == null)
                 {
                     var fields = type.GetFields();
                     var properties = type.GetProperties();

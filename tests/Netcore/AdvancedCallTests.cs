@@ -101,6 +101,11 @@ namespace Ralvevex.Tests.Netcore
 
             Assert.Equal(CommandType.Reference, passed.CommandType);
             Assert.Equal(42, Result(CommandType.InvokeStaticMethod, TypeOf(SampleType), "Apply", Ref(passed), 21));
+
+            var set = Ref(Send(CommandType.CreateClassInstance, TypeOf("System.Collections.Generic.HashSet`1", TypeOf("System.Int32"))));
+            var add = Send(CommandType.GetInstanceMethodAsDelegate, set, "Add", TypeOf("System.Int32"));
+            var passedAdd = Send(CommandType.PassDelegate, add.Payload[0], (int)RuntimeName.Netcore, TypeOf("System.Int32"), TypeOf("System.Boolean"));
+            Assert.True((bool)Result(CommandType.InvokeDelegate, passedAdd.Payload[0], 1));
         }
 
         [Fact]

@@ -86,8 +86,9 @@ namespace Ralvevex.Tests.Netcore
             Assert.Equal("nine", Result(CommandType.GetInstanceField, sample, "Name"));
             Assert.Contains("Available properties", Error(Send(CommandType.SetInstanceField, sample, "Nothing", 1)));
 
-            Assert.Equal(CommandType.Value, Send(CommandType.DestructReference, sample.Payload[0]).CommandType);
+            Assert.True((bool)Result(CommandType.DestructReference, sample.Payload[0]));
             Assert.Contains("Reference not found", Error(Send(CommandType.GetInstanceField, sample, "Field")));
+            Assert.False((bool)Result(CommandType.DestructReference, sample.Payload[0]));
         }
 
         [Fact]

@@ -14,6 +14,6 @@ internal class DestructReferenceHandler : AbstractHandler
         Validate(command, _requiredParametersCount, GetType().Name);
 
         var parameter = (string)((object[])command.Payload)[0];
-        return !ReferencesCacheStore.Instance.DeleteReference(parameter);
+        return ReferencesCacheStore.Instance.DeleteReference(parameter);
     }
 }

@@ -27,18 +27,19 @@ namespace Ralvevex.Netcore.Core.Handlers
             var newCommand = CreateCommand(callingRuntime, argsArray);
 
             var executeCall = CreateExecuteCall(newCommand);
-            var exceptionCheck = BuildExceptionCheck(executeCall);
+            var result = Expression.Variable(typeof(Command), "result");
+            var exceptionCheck = BuildExceptionCheck(result);
 
             BlockExpression block;
             if (returnType == typeof(void))
             {
-                block = Expression.Block(exceptionCheck, executeCall);
+                block = Expression.Block(new[] { result }, Expression.Assign(result, executeCall), exceptionCheck);
             }
             else
             {
-                var response = GetResponse(executeCall);
+                var response = GetResponse(result);
                 var convert = ConvertFirstElement(response, returnType);
-                block = Expression.Block(exceptionCheck, executeCall, convert);
+                block = Expression.Block(new[] { result }, Expression.Assign(result, executeCall), exceptionCheck, convert);
             }
 
             var delegateType = CreateDelegateType(parameters, returnType);
@@ -90,8 +91,7 @@ namespace Ralvevex.Netcore.Core.Handlers
 
         private static MethodCallExpression CreateExecuteCall(NewExpression command1)
         {
-            var executeMethod = typeof(Interpreter).GetMethod("Execute", BindingFlags.Public | BindingFlags.Static, null,
-                new[] { typeof(Guid), typeof(Command), typeof(ConnectionData) }, null);
+            var executeMethod = typeof(Interpreter).GetMethod("Execute", new[] { typeof(Command), typeof(IConnectionData) });
             if (executeMethod == null)
             {
                 throw new MethodNotFoundException($"Method not found for Command: {command1}");
@@ -99,13 +99,13 @@ namespace Ralvevex.Netcore.Core.Handlers
 
             var inMemoryConstructor = Expression.New(typeof(InMemoryConnectionData).GetConstructor(Type.EmptyTypes)!);
             return Expression.Call(
+                Expression.New(typeof(Interpreter)),
                 executeMethod,
-                Expression.Constant(Guid.NewGuid(), typeof(Guid)),
                 command1,
                 inMemoryConstructor);
         }
 
-        private static ConditionalExpression BuildExceptionCheck(MethodCallExpression executeCall)
+        private static ConditionalExpression BuildExceptionCheck(ParameterExpression executeCall)
         {
             var checkCommandType = Expression.Equal(Expression.Property(executeCall, "CommandType"), Expression.Constant(CommandType.Exception));
             var throwInvalidOp = Expression.Throw(
@@ -114,7 +114,7 @@ namespace Ralvevex.Netcore.Core.Handlers
             return Expression.IfThen(checkCommandType, throwInvalidOp);
         }
 
-        private static MemberExpression GetResponse(MethodCallExpression executeCall)
+        private static MemberExpression GetResponse(ParameterExpression executeCall)
         {
             return Expression.Property(executeCall, "Payload");
         }

@@ -36,8 +36,8 @@ namespace Ralvevex.Netcore.Core.NamespaceCache
         }
 
         /// <summary>
-        /// Type.Namespace is null for types outside any namespace, and Regex.IsMatch throws
-        /// ArgumentNullException on null input when the list is not empty.
+        /// Type.Namespace is null for types outside any namespace; such a type is matched as an
+        /// empty namespace.
         /// </summary>
         public bool IsTypeAllowed(Type typeToCheck)
         {
@@ -45,7 +45,7 @@ namespace Ralvevex.Netcore.Core.NamespaceCache
             {
                 // Unanchored patterns match anywhere in the name, so "System" matches
                 // "MySystem.Tools" as well.
-                if (Regex.IsMatch(typeToCheck.Namespace, typeFromCache))
+                if (Regex.IsMatch(typeToCheck.Namespace ?? string.Empty, typeFromCache))
                 {
                     return true;
                 }
