@@ -17,6 +17,7 @@ namespace Ralvevex.Clr.Core {
         public byte[] Encode(Command command, ConnectionType connectionType = ConnectionType.InMemory, TcpConnectionData tcpConnectionData = null, byte runtimeVersion = 0) {
 
             buffer = new byte[0];
+            stack.Clear();
 
             if (connectionType == ConnectionType.InMemory) {
                 // In-memory header is 11 bytes: runtime name, version, connection type, seven zero

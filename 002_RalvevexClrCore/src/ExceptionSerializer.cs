@@ -17,6 +17,7 @@ namespace Ralvevex.Clr.Core
         const int ArithmeticException = 4;
         const int ArgumentException = 5;
         const int IndexOutOfRangeException = 6;
+        const int NullReferenceException = 7;
         const int GenericException = 0;
         const int DivideByZeroException = 8;
         /// <summary>
@@ -86,7 +87,7 @@ namespace Ralvevex.Clr.Core
                 case "System.IndexOutOfRangeException":
                     return IndexOutOfRangeException;
                 case "System.NullReferenceException":
-                    return IndexOutOfRangeException;
+                    return NullReferenceException;
                 case "System.Exception":
                     return GenericException;
                 case "System.DivideByZeroException":

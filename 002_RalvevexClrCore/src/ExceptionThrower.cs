@@ -65,6 +65,8 @@ namespace Ralvevex.Clr.Core
                     return typeof(ArgumentException);
                 case 6:
                     return typeof(IndexOutOfRangeException);
+                case 7:
+                    return typeof(NullReferenceException);
                 case 0:
                     return typeof(Exception);
                 case 8:

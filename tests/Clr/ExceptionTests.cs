@@ -33,6 +33,9 @@ namespace Ralvevex.Tests.Clr
             Assert.IsType<FileNotFoundException>(rebuilt);
             Assert.Contains("no such file here", rebuilt.Message);
             Assert.Contains("ThrowFromDepth", rebuilt.Message);
+
+            var nullReference = ExceptionSerializer.serializeException(new NullReferenceException("no object"), call);
+            Assert.IsType<NullReferenceException>(ExceptionThrower.throwException(nullReference));
         }
 
         [Fact]
