@@ -65,17 +65,17 @@ namespace Ralvevex.Clr.Core {
             // values are written first, directly after its header.
             stack.Push(command.DropFirstPayloadArg());
 
-            if (((object[])command.Payload).Length != 0) {
-                var type = ((object[])command.Payload)[0].GetType();
+            if (command.Payload.Length != 0) {
+                var type = command.Payload[0].GetType();
 
-                if (((object[])command.Payload)[0] is Command) {
+                if (command.Payload[0] is Command) {
                     {
-                        InsertIntoBuffer(TypeEncoder.EncodeCommand(((object[])command.Payload)[0] as Command));
-                        stack.Push(((object[])command.Payload)[0] as Command);
+                        InsertIntoBuffer(TypeEncoder.EncodeCommand(command.Payload[0] as Command));
+                        stack.Push(command.Payload[0] as Command);
                     }
                 }
                 else {
-                    byte[] encodedArg = TypeEncoder.EncodePrimitive(((object[])command.Payload)[0]);
+                    byte[] encodedArg = TypeEncoder.EncodePrimitive(command.Payload[0]);
                     InsertIntoBuffer(encodedArg);
                 }
             }

@@ -16,26 +16,26 @@ namespace Ralvevex.Clr.Core {
             
             try {
                 // A payload with fewer than two elements throws before any element is cast.
-                if (((object[])command.Payload).Length < this.requiredParametersCount) {
+                if (command.Payload.Length < this.requiredParametersCount) {
                     throw new ArgumentException(this.GetType().Name + " parameters mismatch");
                 }
 
-                Type type = (Type)((object[])command.Payload)[0];
+                Type type = (Type)command.Payload[0];
                 List<Type> typeParameters = new List<Type>();
 
-                if (!(((object[])command.Payload)[1] is Array)) {
-                    typeParameters.Add((Type)((object[])command.Payload)[1]);
+                if (!(command.Payload[1] is Array)) {
+                    typeParameters.Add((Type)command.Payload[1]);
                 }
                 else {
-                    foreach (var val in (Array)((object[])command.Payload)[1]) {
+                    foreach (var val in (Array)command.Payload[1]) {
                         typeParameters.Add((Type) val);
                     }
                 }
 
                 // With exactly two elements the constructor arguments are empty, so the
                 // parameterless constructor is used.
-                object[] constructorArguments = ((object[])command.Payload).Length > 2
-                    ? ((object[])command.Payload).Skip(2).ToArray()
+                object[] constructorArguments = command.Payload.Length > 2
+                    ? command.Payload.Skip(2).ToArray()
                     : new object[0];
 
                 return Activator.CreateInstance(type.MakeGenericType(typeParameters.ToArray()), constructorArguments);

@@ -14,15 +14,15 @@ namespace Ralvevex.Clr.Core
         {
             var exceptionData = exceptionCommand.Payload;
 
-            var exceptionType = (int)((object[])exceptionData)[0];
+            var exceptionType = (int)exceptionData[0];
 
-            var exceptionRuntime = (string)((object[])exceptionData)[1];
-            var exceptionCall = (string)((object[])exceptionData)[2];
+            var exceptionRuntime = (string)exceptionData[1];
+            var exceptionCall = (string)exceptionData[2];
 
-            string exceptionMessage = (string)((object[])exceptionData)[3];
+            string exceptionMessage = (string)exceptionData[3];
 
-            var exceptionStackTrace = getLocalStackTrace((string)((object[])exceptionData)[4], (string)((object[])exceptionData)[5],
-                (string)((object[])exceptionData)[6], (string)((object[])exceptionData)[7]);
+            var exceptionStackTrace = getLocalStackTrace((string)exceptionData[4], (string)exceptionData[5],
+                (string)exceptionData[6], (string)exceptionData[7]);
 
             // The remote trace is folded into the message text, because a fresh error has no stack
             // of its own to hold it. Every mapped type has a public (string) constructor, which

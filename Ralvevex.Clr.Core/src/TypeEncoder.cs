@@ -76,7 +76,7 @@ namespace Ralvevex.Clr.Core {
                 bw.Write((byte) JType.Command);
                 // The count includes every payload element, so it must match what the encoder then
                 // writes.
-                bw.Write(EncodeIntValue(((object[])command.Payload).Length));
+                bw.Write(EncodeIntValue(command.Payload.Length));
                 bw.Write((byte) command.RuntimeName);
                 bw.Write((byte) command.CommandType);
             }

@@ -18,11 +18,11 @@ namespace Ralvevex.Netcore.Core
             {
                 ValidateCommand(command);
                 // Get the object
-                object obj = ((object[])command.Payload)[0];
+                object obj = command.Payload[0];
                 // Get the event name
-                string eventName = (string)((object[])command.Payload)[1];
+                string eventName = (string)command.Payload[1];
                 // Get the delegate to add
-                Delegate dynLambdaDelegate = (Delegate)((object[])command.Payload)[2];
+                Delegate dynLambdaDelegate = (Delegate)command.Payload[2];
                 // Get the EventInfo and event handler type
                 Type objType = obj.GetType();
                 // GetEvent with no binding flags finds only public events, so a non-public event
@@ -57,7 +57,7 @@ namespace Ralvevex.Netcore.Core
 
         private void ValidateCommand(Command command)
         {
-            if (((object[])command.Payload).Length < requiredParametersCount)
+            if (command.Payload.Length < requiredParametersCount)
             {
                 throw new ArgumentException(GetType().Name + " parameters mismatch");
             }

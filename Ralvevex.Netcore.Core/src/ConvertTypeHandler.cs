@@ -16,7 +16,7 @@ namespace Ralvevex.Netcore.Core
             {
                 ValidateCommand(command);
                 // Only the first payload element is read; any extra elements are ignored.
-                var jTypeName = (string)((object[])command.Payload)[0];
+                var jTypeName = (string)command.Payload[0];
                 var convertedType = TypesConverter.ConvertJTypeToType(jTypeName);
                 return convertedType;
             }
@@ -28,7 +28,7 @@ namespace Ralvevex.Netcore.Core
 
         private void ValidateCommand(Command command)
         {
-            if (((object[])command.Payload).Length < requiredParametersCount)
+            if (command.Payload.Length < requiredParametersCount)
             {
                 throw new ArgumentException(GetType().Name + " parameters mismatch");
             }

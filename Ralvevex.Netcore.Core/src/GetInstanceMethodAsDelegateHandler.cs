@@ -21,18 +21,18 @@ namespace Ralvevex.Netcore.Core
         {
             try
             {
-                if (((object[])command.Payload).Length < requiredParametersCount)
+                if (command.Payload.Length < requiredParametersCount)
                 {
                     throw new ArgumentException(GetType().Name + " parameters mismatch");
                 }
                 // The payload is the instance, the method name, then optional arguments or Type
                 // values that pick an overload.
-                instance = ((object[])command.Payload)[0];
+                instance = command.Payload[0];
                 var type = instance.GetType();
-                var methodName = (string)((object[])command.Payload)[1];
+                var methodName = (string)command.Payload[1];
                 // With only two payload elements there are no arguments, so the lookup matches a
                 // parameterless overload first.
-                args = ((object[])command.Payload).Length > 2 ? ((object[])command.Payload).Skip(2).ToArray() : new object[] { };
+                args = command.Payload.Length > 2 ? command.Payload.Skip(2).ToArray() : new object[] { };
 
                 // Determine argument types, including null as a special case
                 Type[] argsType = new Type[args.Length];

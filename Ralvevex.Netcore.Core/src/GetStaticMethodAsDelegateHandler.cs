@@ -19,16 +19,16 @@ namespace Ralvevex.Netcore.Core
         {
             try
             {
-                if (((object[])command.Payload).Length < requiredParametersCount)
+                if (command.Payload.Length < requiredParametersCount)
                 {
                     throw new ArgumentException(GetType().Name + " parameters mismatch");
                 }
 
                 // The first payload element has to be a Type already, not an instance or a type
                 // name.
-                Type type = (Type)((object[])command.Payload)[0];
-                var methodName = (string)((object[])command.Payload)[1];
-                args = ((object[])command.Payload).Length > 2 ? ((object[])command.Payload).Skip(2).ToArray() : new object[] { };
+                Type type = (Type)command.Payload[0];
+                var methodName = (string)command.Payload[1];
+                args = command.Payload.Length > 2 ? command.Payload.Skip(2).ToArray() : new object[] { };
 
                 // Determine argument types, including null as a special case
                 Type[] argsType = new Type[args.Length];

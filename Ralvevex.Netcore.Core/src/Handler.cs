@@ -68,7 +68,7 @@ namespace Ralvevex.Netcore.Core {
             try
             {
                 if (command.CommandType == CommandType.RetrieveArray) {
-                    return Command.CreateArrayResponse((Array) handlers[CommandType.Reference].HandleCommand((Command) ((object[])command.Payload)[0]), command.RuntimeName);
+                    return Command.CreateArrayResponse((Array) handlers[CommandType.Reference].HandleCommand((Command) command.Payload[0]), command.RuntimeName);
                 }
                 var response = handlers[command.CommandType].HandleCommand(command);
                 return ParseResponse(response, command.RuntimeName);

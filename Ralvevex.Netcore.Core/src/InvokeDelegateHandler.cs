@@ -15,14 +15,14 @@ public class InvokeDelegateHandler : AbstractHandler
     {
         Validate(command, _requiredParametersCount, GetType().Name);
 
-        var delegateGuid = (string)((object[])command.Payload)[0];
+        var delegateGuid = (string)command.Payload[0];
         var delegateToInvoke = DelegatesCache.GetDelegate(delegateGuid);
         if (delegateToInvoke == null)
         {
             throw new ArgumentException("Delegate not found in cache");
         }
 
-        var parameters = ((object[])command.Payload).Skip(1).ToArray();
+        var parameters = command.Payload.Skip(1).ToArray();
 
         return delegateToInvoke.DynamicInvoke(parameters);
     }

@@ -20,7 +20,7 @@ namespace Ralvevex.Netcore.Core
             try
             {
                 
-                if (((object[]) command.Payload).Length < requiredParametersCount)
+                if (command.Payload.Length < requiredParametersCount)
                 {
                     throw new ArgumentException(GetType().Name + " parameters mismatch");
                 }
@@ -30,15 +30,15 @@ namespace Ralvevex.Netcore.Core
                 // lookup could not be told apart from the previous command's result.
                 method = null;
 
-                object instance = ((object[]) command.Payload)[0];
+                object instance = command.Payload[0];
                 // A null instance throws here, because the runtime type is needed for the lookup.
                 Type type = instance.GetType();
 
-                string methodName = (string) ((object[]) command.Payload)[1];
+                string methodName = (string) command.Payload[1];
                 var TList = new List<Type>();
                 // With an array, every element must be a Type; the cast throws on anything else.
                 // Two type arguments give a TList of two.
-                if (((object[]) command.Payload)[2] is Array t)
+                if (command.Payload[2] is Array t)
                 {
                     for (int i = 0; i < t.Length; i++)
                     {
@@ -47,11 +47,11 @@ namespace Ralvevex.Netcore.Core
                 }
                 else
                 {
-                    TList.Add((Type) ((object[]) command.Payload)[2]);
+                    TList.Add((Type) command.Payload[2]);
                 }
                 
-                object[] args = ((object[]) command.Payload).Length > 3
-                    ? ((object[]) command.Payload).Skip(3).ToArray()
+                object[] args = command.Payload.Length > 3
+                    ? command.Payload.Skip(3).ToArray()
                     : new object[] { };
                 
                 // Null arguments are typed as Object for matching, so a method whose parameter is

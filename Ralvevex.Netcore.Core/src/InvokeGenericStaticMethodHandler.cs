@@ -20,7 +20,7 @@ namespace Ralvevex.Netcore.Core
             try
             {
                 
-                if (((object[]) command.Payload).Length < requiredParametersCount)
+                if (command.Payload.Length < requiredParametersCount)
                 {
                     throw new ArgumentException(GetType().Name + " parameters mismatch");
                 }
@@ -30,12 +30,12 @@ namespace Ralvevex.Netcore.Core
                 method = null;
                 
                 // The payload must carry a Type here, not an instance; the cast throws otherwise.
-                Type type = (Type) ((object[]) command.Payload)[0];
+                Type type = (Type) command.Payload[0];
 
-                string methodName = (string) ((object[]) command.Payload)[1];
+                string methodName = (string) command.Payload[1];
                 var TList = new List<Type>();
                 // Each array element must be a Type; one Type alone becomes a one-entry list.
-                if (((object[]) command.Payload)[2] is Array t)
+                if (command.Payload[2] is Array t)
                 {
                     for (int i = 0; i < t.Length; i++)
                     {
@@ -44,11 +44,11 @@ namespace Ralvevex.Netcore.Core
                 }
                 else
                 {
-                    TList.Add((Type) ((object[]) command.Payload)[2]);
+                    TList.Add((Type) command.Payload[2]);
                 }
                 
-                object[] args = ((object[]) command.Payload).Length > 3
-                    ? ((object[]) command.Payload).Skip(3).ToArray()
+                object[] args = command.Payload.Length > 3
+                    ? command.Payload.Skip(3).ToArray()
                     : new object[] { };
                 
                 // A null argument is matched as Object, which can miss an exact overload and fall

@@ -18,7 +18,7 @@ namespace Ralvevex.Netcore.Core
             try
             {
                 
-                if (((object[]) command.Payload).Length < requiredParametersCount)
+                if (command.Payload.Length < requiredParametersCount)
                 {
                     throw new ArgumentException(GetType().Name + " parameters mismatch");
                 }
@@ -26,13 +26,13 @@ namespace Ralvevex.Netcore.Core
                 // Reset so the field never holds a method from an earlier command.
                 method = null;
 
-                object instance = ((object[]) command.Payload)[0];
+                object instance = command.Payload[0];
                 // A null instance throws here.
                 Type type = instance.GetType();
 
-                string methodName = (string) ((object[]) command.Payload)[1];
-                object[] args = ((object[]) command.Payload).Length > 2
-                    ? ((object[]) command.Payload).Skip(2).ToArray()
+                string methodName = (string) command.Payload[1];
+                object[] args = command.Payload.Length > 2
+                    ? command.Payload.Skip(2).ToArray()
                     : new object[] { };
                 // Null arguments count as Object for the exact-signature lookup, so overloads with
                 // specific reference types may be missed.

@@ -20,7 +20,7 @@ namespace Ralvevex.Netcore.Core
                 
                 method = null;
                 
-                if (((object[]) command.Payload).Length < requiredParametersCount)
+                if (command.Payload.Length < requiredParametersCount)
                 {
                     throw new ArgumentException(GetType().Name + " parameters mismatch");
                 }
@@ -28,11 +28,11 @@ namespace Ralvevex.Netcore.Core
                 method = null;
                 
                 // Payload entry 0 must be a Type; the cast throws otherwise.
-                Type type = (Type) ((object[]) command.Payload)[0];
+                Type type = (Type) command.Payload[0];
 
-                string methodName = (string) ((object[]) command.Payload)[1];
-                object[] args = ((object[]) command.Payload).Length > 2
-                    ? ((object[]) command.Payload).Skip(2).ToArray()
+                string methodName = (string) command.Payload[1];
+                object[] args = command.Payload.Length > 2
+                    ? command.Payload.Skip(2).ToArray()
                     : new object[] { };
                 // A null argument is matched as Object, which may miss the exact overload.
                 Type[] argsType = args.Select(a => a?.GetType() ?? typeof(Object)).ToArray();

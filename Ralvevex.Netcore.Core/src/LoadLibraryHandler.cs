@@ -21,13 +21,13 @@ namespace Ralvevex.Netcore.Core
             try
             {
                 
-                if (((object[]) command.Payload).Length < requiredParametersCount)
+                if (command.Payload.Length < requiredParametersCount)
                 {
                     throw new ArgumentException(GetType().Name + " parameters mismatch");
                 }
                 
                 // ToString throws when entry 0 is null, before the empty-path check is reached.
-                libraryPath_ = ((object[]) command.Payload)[0].ToString();
+                libraryPath_ = command.Payload[0].ToString();
                 
                 if (string.IsNullOrEmpty(libraryPath_))
                 {

@@ -18,10 +18,10 @@ namespace Ralvevex.Netcore.Core
             try
             {
                 ValidateCommand(command);
-                var delegateGuid = (string)((object[])command.Payload)[0];
+                var delegateGuid = (string)command.Payload[0];
                 // The runtime value arrives boxed as int and must be unboxed as int before
                 // narrowing to byte and then the enum.
-                var callingRuntime = (RuntimeName)(byte)(int)((object[])command.Payload)[1];
+                var callingRuntime = (RuntimeName)(byte)(int)command.Payload[1];
                 // After the GUID and runtime, the payload holds parameter Types followed by the
                 // return Type last, e.g. [guid, rt, int, string, bool] yields
                 // Func<int,string,bool>.
@@ -52,7 +52,7 @@ namespace Ralvevex.Netcore.Core
 
         private void ValidateCommand(Command command)
         {
-            if (((object[])command.Payload).Length < requiredParametersCount)
+            if (command.Payload.Length < requiredParametersCount)
             {
                 throw new ArgumentException(GetType().Name + " parameters mismatch");
             }
@@ -60,7 +60,7 @@ namespace Ralvevex.Netcore.Core
 
         private object[] GetParametersFromCommand(Command command)
         {
-            return ((object[])command.Payload).Length > 2 ? ((object[])command.Payload).Skip(2)
+            return command.Payload.Length > 2 ? command.Payload.Skip(2)
                 .ToArray() : new object[] { };
         }
 

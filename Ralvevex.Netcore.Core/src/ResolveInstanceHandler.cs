@@ -17,11 +17,11 @@ namespace Ralvevex.Netcore.Core
         {
             try
             {
-                if (((object[]) command.Payload).Length < requiredParametersCount)
+                if (command.Payload.Length < requiredParametersCount)
                 {
                     throw new ArgumentException(GetType().Name + " parameters mismatch");
                 }
-                string parameterValueReference = (string) ((object[])command.Payload)[0];
+                string parameterValueReference = (string) command.Payload[0];
                 // Resolution goes through the process-wide cache singleton.
                 return ReferencesCacheStore.Instance.ResolveReference(parameterValueReference);
             }

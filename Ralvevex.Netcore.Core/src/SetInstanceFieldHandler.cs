@@ -15,14 +15,14 @@ namespace Ralvevex.Netcore.Core
         {
             try
             {
-                if (((object[]) command.Payload).Length < requiredParametersCount)
+                if (command.Payload.Length < requiredParametersCount)
                 {
                     throw new ArgumentException(GetType().FullName + " parameters mismatch");
                 }
 
-                object instance = ((object[]) command.Payload)[0];
-                string fieldName = (string) ((object[]) command.Payload)[1];
-                object paramValue = ((object[]) command.Payload)[2];
+                object instance = command.Payload[0];
+                string fieldName = (string) command.Payload[1];
+                object paramValue = command.Payload[2];
 
                 try
                 {

@@ -11,7 +11,7 @@ namespace Ralvevex.Netcore.Core
     {
         internal override dynamic Process(Command command)
         {
-            return ((object[]) command.Payload)[0];
+            return command.Payload[0];
         }
     }
 }

@@ -15,9 +15,9 @@ public class AddEventListenerHandler : AbstractHandler
     {
         Validate(command, _requiredParametersCount, GetType().Name);
 
-        var instance = ((object[])command.Payload)[0];
-        var eventName = (string)((object[])command.Payload)[1];
-        var userDelegate = (Delegate)((object[])command.Payload)[2];
+        var instance = command.Payload[0];
+        var eventName = (string)command.Payload[1];
+        var userDelegate = (Delegate)command.Payload[2];
 
         var eventInfo = instance.GetType().GetEvent(eventName);
         if (eventInfo == null)

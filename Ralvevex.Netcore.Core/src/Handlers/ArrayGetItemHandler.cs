@@ -14,7 +14,7 @@ public class ArrayGetItemHandler : AbstractHandler
     {
         Validate(command, _requiredParametersCount, GetType().Name);
 
-        var payload = (object[])command.Payload;
+        var payload = command.Payload;
         object firstParam = payload[0];
         object secondParam = payload[1];
 
@@ -28,7 +28,7 @@ public class ArrayGetItemHandler : AbstractHandler
             }
             else
             {
-                indices = ((object[])command.Payload).Skip(1).Select(Convert.ToInt32).ToArray();
+                indices = command.Payload.Skip(1).Select(Convert.ToInt32).ToArray();
             }
 
             return array.GetValue(indices);

@@ -12,7 +12,7 @@ public class ArrayGetRankHandler : AbstractHandler
     {
         Validate(command, _requiredParametersCount, GetType().Name);
 
-        var array = (Array)((object[])command.Payload)[0];
+        var array = (Array)command.Payload[0];
         return array.Rank;
     }
 }

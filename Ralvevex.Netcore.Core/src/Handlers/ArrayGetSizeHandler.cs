@@ -12,7 +12,7 @@ public class ArrayGetSizeHandler : AbstractHandler
     {
         Validate(command, _requiredParametersCount, GetType().Name);
 
-        var firstParameter = ((object[])command.Payload)[0];
+        var firstParameter = command.Payload[0];
         
         if (firstParameter is Array)
         {
@@ -29,13 +29,13 @@ public class ArrayGetSizeHandler : AbstractHandler
 
     private static int GetArrayLength(Command command)
     {
-        if (((object[])command.Payload).Length == 2)
+        if (command.Payload.Length == 2)
         {
-            var dimension = (int)((object[])command.Payload)[1];
-            return ((Array)((object[])command.Payload)[0]).GetLength(dimension);
+            var dimension = (int)command.Payload[1];
+            return ((Array)command.Payload[0]).GetLength(dimension);
         }
 
-        return ((Array)((object[])command.Payload)[0]).Length;
+        return ((Array)command.Payload[0]).Length;
 
     }
 }

@@ -14,13 +14,13 @@ public class ArrayHandler : AbstractHandler
     { 
         Validate(command, _requiredParametersCount, GetType().Name);
 
-        if (((Object[])command.Payload).Length == 0)
+        if (command.Payload.Length == 0)
         {
             return Array.Empty<object>();
         }
         
-        var array = Array.CreateInstance(((Object[])command.Payload)[0].GetType(), ((Object[])command.Payload).Length);
-        ((Object[])command.Payload).CopyTo(array, 0); 
+        var array = Array.CreateInstance(command.Payload[0].GetType(), command.Payload.Length);
+        command.Payload.CopyTo(array, 0); 
         return array;
     }
 }

@@ -14,20 +14,20 @@ public class ArraySetItemHandler : AbstractHandler
     {
         Validate(command, _requiredParametersCount, GetType().Name);
 
-        var item = ((object[])command.Payload)[2];
-        var array = ((object[])command.Payload)[0];
+        var item = command.Payload[2];
+        var array = command.Payload[0];
         switch (array)
         {
             case Array cls:
             {
                 int[] indices;
-                if (((object[])command.Payload)[1] is Array param)
+                if (command.Payload[1] is Array param)
                 {
                     indices = param.Cast<int>().ToArray();
                 }
                 else
                 {
-                    indices = new[] {(int)((object[])command.Payload)[1]};
+                    indices = new[] {(int)command.Payload[1]};
                 }
 
                 cls.SetValue(item, indices);
@@ -35,13 +35,13 @@ public class ArraySetItemHandler : AbstractHandler
             }
             case IList list:
             {
-                var position = (int)((object[])command.Payload)[1];
+                var position = (int)command.Payload[1];
                 list[position] = item;
                 return 0;
             }
             case IDictionary dictionary:
             {
-                object key = ((object[])command.Payload)[1];
+                object key = command.Payload[1];
                 dictionary[key] = item;
                 return 0;
             }

@@ -11,8 +11,8 @@ public class CastHandler : AbstractHandler
     internal override object Process(Command command)
     {
         Validate(command, _requiredParametersCount, GetType().Name);
-       var type = (Type)((object[])command.Payload)[0];
-       var value = ((object[])command.Payload)[1];
+       var type = (Type)command.Payload[0];
+       var value = command.Payload[1];
 
 
        if (value is Array sourceArray)

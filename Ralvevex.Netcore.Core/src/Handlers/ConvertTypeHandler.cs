@@ -12,7 +12,7 @@ internal class ConvertTypeHandler : AbstractHandler
     {
         Validate(command, _requiredParametersCount, GetType().Name);
 
-        var jTypeName = (String)((object[])command.Payload)[0];
+        var jTypeName = (String)command.Payload[0];
 
         return TypesConverter.ConvertJTypeToType(jTypeName);
     }

@@ -12,8 +12,8 @@ namespace Ralvevex.Netcore.Core.Handlers
         internal override Object Process(Command command)
         {
             Validate(command, _requiredParametersCount, GetType().Name);
-            var type = (Type)((object[])command.Payload)[0];
-            var parameters = ((object[])command.Payload).Skip(1).ToArray();
+            var type = (Type)command.Payload[0];
+            var parameters = command.Payload.Skip(1).ToArray();
             return Activator.CreateInstance(type, parameters);
         }
     }

@@ -12,6 +12,6 @@ internal class CreateNullHandler : AbstractHandler
     {
         Validate(command, _requiredParametersCount, GetType().Name);
         
-        return new JNull((Type)((object[])command.Payload)[0]);
+        return new JNull((Type)command.Payload[0]);
     }
 }

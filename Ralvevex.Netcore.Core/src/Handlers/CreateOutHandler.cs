@@ -13,19 +13,19 @@ public class CreateOutHandler : AbstractHandler
     {
         Validate(command, _requiredParametersCount, GetType().Name);
         
-        switch (((object[])command.Payload).Length)
+        switch (command.Payload.Length)
         {
             case 0:
                 return new OutTargetWrapper();
             case 1:
-                if (((object[])command.Payload)[0] is Type type)
+                if (command.Payload[0] is Type type)
                 {
                     return new OutTargetWrapper(type);
                 }
 
-                return new OutTargetWrapper(((object[])command.Payload)[0]);
+                return new OutTargetWrapper(command.Payload[0]);
             case 2:
-                return new OutTargetWrapper(((object[])command.Payload)[0], (Type)((object[])command.Payload)[1]);
+                return new OutTargetWrapper(command.Payload[0], (Type)command.Payload[1]);
             default:
                 throw new ArgumentException($"{GetType().Name} parameters mismatch");
         }

@@ -14,14 +14,14 @@ public class CreateRefHandler : AbstractHandler
     {
         Validate(command, _requiredParametersCount, GetType().Name);
         
-        switch (((object[])command.Payload).Length)
+        switch (command.Payload.Length)
         {
             case 0:
                 return new RefTargetWrapper();
             case 1:
-                return new RefTargetWrapper(((object[])command.Payload)[0]);
+                return new RefTargetWrapper(command.Payload[0]);
             case 2:
-                return new RefTargetWrapper(((object[])command.Payload)[0], (Type)((object[])command.Payload)[1]);
+                return new RefTargetWrapper(command.Payload[0], (Type)command.Payload[1]);
             default:
                 throw new ArgumentException($"{GetType().Name} parameters mismatch");
         }

@@ -15,7 +15,7 @@ internal class EnableTypeHandler : AbstractHandler
 
         var typesCache = TypesCacheStore.Instance;
         
-        foreach (var commandPayload in (Object[])command.Payload)
+        foreach (var commandPayload in command.Payload)
         {
             if (commandPayload.GetType() == typeof(string))
             {

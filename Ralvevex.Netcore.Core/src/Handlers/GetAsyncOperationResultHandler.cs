@@ -13,7 +13,7 @@ namespace Ralvevex.Netcore.Core.Handlers
         {
             Validate(command, _requiredParametersCount, GetType().Name);
 
-            if (((object[])command.Payload)[0] is Task task)
+            if (command.Payload[0] is Task task)
             {
                 task.Wait();
                 

@@ -17,12 +17,12 @@ namespace Ralvevex.Netcore.Core.Handlers
         {
             Validate(command, _requiredParametersCount, GetType().Name);
 
-            var instance = ((object[]) command.Payload)[0];
+            var instance = command.Payload[0];
             var type = instance.GetType();
-            var methodName = (string) ((object[]) command.Payload)[1];
+            var methodName = (string) command.Payload[1];
 
             var genericTypesList = new List<Type>();
-            var thirdElementArray = ((object[]) command.Payload)[2] as Array;
+            var thirdElementArray = command.Payload[2] as Array;
 
             if (thirdElementArray != null)
             {
@@ -33,11 +33,11 @@ namespace Ralvevex.Netcore.Core.Handlers
             }
             else
             {
-                genericTypesList.Add((Type) ((object[]) command.Payload)[2]);
+                genericTypesList.Add((Type) command.Payload[2]);
             }
 
-            var args = ((object[]) command.Payload).Length > _requiredParametersCount
-                ? ((object[]) command.Payload).Skip(_requiredParametersCount).ToArray()
+            var args = command.Payload.Length > _requiredParametersCount
+                ? command.Payload.Skip(_requiredParametersCount).ToArray()
                 : Array.Empty<object>();
             var argsTypes = args.Select(a => a?.GetType() ?? typeof(object)).ToArray();
 

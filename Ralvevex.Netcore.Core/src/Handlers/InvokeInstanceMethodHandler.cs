@@ -15,12 +15,12 @@ namespace Ralvevex.Netcore.Core.Handlers
         {
             Validate(command, _requiredParametersCount, GetType().Name);
 
-            var instance = ((object[]) command.Payload)[0];
+            var instance = command.Payload[0];
             var type = instance.GetType();
-            var methodName = (string) ((object[]) command.Payload)[1];
+            var methodName = (string) command.Payload[1];
 
-            var args = ((object[]) command.Payload).Length > _requiredParametersCount
-                ? ((object[]) command.Payload).Skip(_requiredParametersCount).ToArray()
+            var args = command.Payload.Length > _requiredParametersCount
+                ? command.Payload.Skip(_requiredParametersCount).ToArray()
                 : Array.Empty<object>();
             var argsType = args.Select(a => a?.GetType() ?? typeof(object)).ToArray();
             var methodModifier = new ParameterModifier();

@@ -20,11 +20,11 @@ namespace Ralvevex.Netcore.Core.Handlers
             //And optional argument/-s
             Validate(command, _requiredParametersCount, GetType().Name);
 
-            var type = (Type) ((object[]) command.Payload)[0];
-            var methodName = (string) ((object[]) command.Payload)[1];
+            var type = (Type) command.Payload[0];
+            var methodName = (string) command.Payload[1];
 
-            var args = ((object[]) command.Payload).Length > _requiredParametersCount
-                ? ((object[]) command.Payload).Skip(_requiredParametersCount).ToArray()
+            var args = command.Payload.Length > _requiredParametersCount
+                ? command.Payload.Skip(_requiredParametersCount).ToArray()
                 : Array.Empty<object>();
 
             var argsType = args.Select(a => a?.GetType() ?? typeof(object)).ToArray();

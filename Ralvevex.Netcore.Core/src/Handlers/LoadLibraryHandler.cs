@@ -27,7 +27,7 @@ namespace Ralvevex.Netcore.Core.Handlers
             try
             {
                 Validate(command, _requiredParametersCount, GetType().Name);
-                var libraryPath = ((object[])command.Payload)[0].ToString();
+                var libraryPath = command.Payload[0].ToString();
                 if (string.IsNullOrWhiteSpace(libraryPath))
                     throw new ArgumentException("Library path cannot be empty");
 

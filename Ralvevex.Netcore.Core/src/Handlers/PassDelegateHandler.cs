@@ -16,8 +16,8 @@ namespace Ralvevex.Netcore.Core.Handlers
         internal override object Process(Command command)
         {
             Validate(command, _requiredParametersCount, GetType().Name);
-            string delegateGuid = (string)((object[])command.Payload)[0];
-            RuntimeName callingRuntime = (RuntimeName)((byte)((object[])command.Payload)[1]);
+            string delegateGuid = (string)command.Payload[0];
+            RuntimeName callingRuntime = (RuntimeName)((byte)command.Payload[1]);
             var args = GetParametersFromCommand(command);
             var argsTypes = GetParameterTypes(args);
             var returnType = GetReturnType(args);
@@ -48,10 +48,10 @@ namespace Ralvevex.Netcore.Core.Handlers
 
         private static object[] GetParametersFromCommand(Command command)
         {
-            if (((object[])command.Payload).Length <= _requiredParametersCount + 1)
+            if (command.Payload.Length <= _requiredParametersCount + 1)
                 return Array.Empty<object>();
 
-            return ((object[])command.Payload).Skip(_requiredParametersCount + 1).ToArray();
+            return command.Payload.Skip(_requiredParametersCount + 1).ToArray();
         }
 
         private static Type[] GetParameterTypes(object[] args)

@@ -13,8 +13,8 @@ namespace Ralvevex.Netcore.Core.Handlers
         internal override object Process(Command command)
         {
             Validate(command, _requiredParametersCount, GetType().Name);
-            var wrappedPayload = ((object[])command.Payload)[0];
-            var remoteReferenceCreatedOnCallingRuntime = ((object[])command.Payload)[1];
+            var wrappedPayload = command.Payload[0];
+            var remoteReferenceCreatedOnCallingRuntime = command.Payload[1];
 
             ICommunityReceivingPlugin communityReceivingPlugin = PluginRegistry.ResolveReceivingPlugin();
             var context = new ReceivingPluginsExecutionContext();

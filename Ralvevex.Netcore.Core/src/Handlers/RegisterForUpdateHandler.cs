@@ -24,9 +24,9 @@ namespace Ralvevex.Netcore.Core.Handlers
         internal override object Process(Command command)
         {
             Validate(command, _requiredParametersCount, GetType().Name);
-            var payload = ((object[])command.Payload)[0];
-            var proxyGuid = ((object[])command.Payload).Length > 1
-                ? Guid.Parse((string)((object[])command.Payload)[1])
+            var payload = command.Payload[0];
+            var proxyGuid = command.Payload.Length > 1
+                ? Guid.Parse((string)command.Payload[1])
                 : Guid.Empty;
             GetOrCreateContextDictionary().TryAdd(proxyGuid, payload);
             return payload;

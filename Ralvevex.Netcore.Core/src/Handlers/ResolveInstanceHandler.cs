@@ -13,10 +13,10 @@ namespace Ralvevex.Netcore.Core.Handlers
             Validate(command, _requiredParametersCount, GetType().Name);
             if (command.RuntimeName == RuntimeName.Lua)
             {
-                return ReferencesCacheStore.Instance.ResolveReference((string)((object[])command.Payload)[0]);
+                return ReferencesCacheStore.Instance.ResolveReference((string)command.Payload[0]);
             }
 
-            return new Command(command.RuntimeName, CommandType.Reference, new[] { ((object[])command.Payload)[0] });
+            return new Command(command.RuntimeName, CommandType.Reference, new[] { command.Payload[0] });
         }
     }
 }
