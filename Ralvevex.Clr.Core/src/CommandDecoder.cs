@@ -122,10 +122,10 @@ namespace Ralvevex.Clr.Core {
             int position = Position += 2;
             EnsureAvailable(position, 4);
 
-            int length = TypeDecoder.DecodeInt(Buffer.Skip(position).Take(4).ToArray());
+            int intValue = TypeDecoder.DecodeInt(Buffer.Skip(position).Take(4).ToArray());
             Position += 4;
 
-            return length;
+            return intValue;
         }
 
         /// <summary>

@@ -14,10 +14,10 @@ namespace Ralvevex.Clr.Core
         {
             var exceptionData = exceptionCommand.Payload;
 
-            var exceptionType = (int)exceptionData[0];
+            var exceptionCode = (int)exceptionData[0];
 
-            var exceptionRuntime = (string)exceptionData[1];
-            var exceptionCall = (string)exceptionData[2];
+            var exceptionCall = (string)exceptionData[1];
+            var exceptionTypeName = (string)exceptionData[2];
 
             string exceptionMessage = (string)exceptionData[3];
 
@@ -27,7 +27,7 @@ namespace Ralvevex.Clr.Core
             // The remote trace is folded into the message text, because a fresh error has no stack
             // of its own to hold it. Every mapped type has a public (string) constructor, which
             // Activator needs here.
-            return (Exception)Activator.CreateInstance(getExceptionType(exceptionType), exceptionMessage + " \n" + exceptionStackTrace);
+            return (Exception)Activator.CreateInstance(getExceptionType(exceptionCode), exceptionMessage + " \n" + exceptionStackTrace);
         }
 
         /// <summary>

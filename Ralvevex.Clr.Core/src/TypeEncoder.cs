@@ -114,8 +114,8 @@ namespace Ralvevex.Clr.Core {
             };
         }
 
-        public static byte[] EncodeBool(bool byteValue) {
-            byte boolAsByte = (byte) (byteValue ? 1 : 0);
+        public static byte[] EncodeBool(bool boolValue) {
+            byte boolAsByte = (byte) (boolValue ? 1 : 0);
             return new byte[] {
                 (byte) JType.Boolean,
                 1,

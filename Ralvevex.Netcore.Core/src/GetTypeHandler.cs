@@ -37,7 +37,7 @@ namespace Ralvevex.Netcore.Core {
                 }
 
                 if (type != null && type.IsGenericType && command.Payload.Length > 1) {
-                    type = makeGeneticType(type, command.Payload.Skip(1).ToArray());
+                    type = makeGenericType(type, command.Payload.Skip(1).ToArray());
                 }
 
                 if (type == null) {
@@ -70,7 +70,7 @@ namespace Ralvevex.Netcore.Core {
             return null;
         }
 
-        private Type makeGeneticType(Type type, object[] parameters) {
+        private Type makeGenericType(Type type, object[] parameters) {
             var types = new List<Type>();
             for (var i = 0; i < parameters.Length; i++) {
                 types.Add((Type)parameters[i]);

@@ -35,19 +35,19 @@ namespace Ralvevex.Netcore.Core
                 Type type = instance.GetType();
 
                 string methodName = (string) command.Payload[1];
-                var TList = new List<Type>();
+                var genericTypesList = new List<Type>();
                 // With an array, every element must be a Type; the cast throws on anything else.
-                // Two type arguments give a TList of two.
+                // Two type arguments give a genericTypesList of two.
                 if (command.Payload[2] is Array t)
                 {
                     for (int i = 0; i < t.Length; i++)
                     {
-                        TList.Add((Type) t.GetValue(i));
+                        genericTypesList.Add((Type) t.GetValue(i));
                     }
                 }
                 else
                 {
-                    TList.Add((Type) command.Payload[2]);
+                    genericTypesList.Add((Type) command.Payload[2]);
                 }
                 
                 object[] args = command.Payload.Length > 3
@@ -85,7 +85,7 @@ namespace Ralvevex.Netcore.Core
 
                 // Throws if the method is not generic or the type-argument count differs, so the
                 // null check after it never decides anything in practice.
-                methodWithTypes = method.MakeGenericMethod(TList.ToArray());
+                methodWithTypes = method.MakeGenericMethod(genericTypesList.ToArray());
                 
                 if (methodWithTypes == null)
                 {

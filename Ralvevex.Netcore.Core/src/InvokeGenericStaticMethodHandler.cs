@@ -33,18 +33,18 @@ namespace Ralvevex.Netcore.Core
                 Type type = (Type) command.Payload[0];
 
                 string methodName = (string) command.Payload[1];
-                var TList = new List<Type>();
+                var genericTypesList = new List<Type>();
                 // Each array element must be a Type; one Type alone becomes a one-entry list.
                 if (command.Payload[2] is Array t)
                 {
                     for (int i = 0; i < t.Length; i++)
                     {
-                        TList.Add((Type) t.GetValue(i));
+                        genericTypesList.Add((Type) t.GetValue(i));
                     }
                 }
                 else
                 {
-                    TList.Add((Type) command.Payload[2]);
+                    genericTypesList.Add((Type) command.Payload[2]);
                 }
                 
                 object[] args = command.Payload.Length > 3
@@ -78,7 +78,7 @@ namespace Ralvevex.Netcore.Core
                 }
                 
                 // Throws when the type-argument count does not fit or the method is not generic.
-                methodWithTypes = method.MakeGenericMethod(TList.ToArray());
+                methodWithTypes = method.MakeGenericMethod(genericTypesList.ToArray());
                 
                 if (methodWithTypes == null)
                 {

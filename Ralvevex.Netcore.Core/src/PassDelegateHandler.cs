@@ -30,8 +30,8 @@ namespace Ralvevex.Netcore.Core
                 var returnType = GetReturnType(args);
                 var parameters = CreateParameters(argsTypes);
                 var argsArray = CreateArgsArray(delegateGuid, parameters);
-                var command1 = CreateCommand(callingRuntime, argsArray);
-                var executeCall = CreateExecuteCall(command1);
+                var callbackCommand = CreateCommand(callingRuntime, argsArray);
+                var executeCall = CreateExecuteCall(callbackCommand);
                 var block = Expression.Block(executeCall);
                 // With a void return the block ends on the Execute call; otherwise the first
                 // element of the response payload becomes the result.
@@ -108,12 +108,12 @@ namespace Ralvevex.Netcore.Core
         /// Each invocation of the compiled delegate creates a fresh Interpreter and in-memory
         /// connection data.
         /// </summary>
-        private MethodCallExpression CreateExecuteCall(NewExpression command1)
+        private MethodCallExpression CreateExecuteCall(NewExpression callbackCommand)
         {
             var newInterpreter = Expression.New(typeof(Interpreter).GetConstructor(Type.EmptyTypes));
             var executeMethod = typeof(Interpreter).GetMethod("Execute", new[] { typeof(Command), typeof(Ralvevex.Netcore.Utils.ConnectionData.IConnectionData) });
             var inMemoryConnectionData = Expression.New(typeof(Ralvevex.Netcore.Utils.ConnectionData.InMemoryConnectionData).GetConstructor(Type.EmptyTypes));
-            return Expression.Call(newInterpreter, executeMethod, command1, inMemoryConnectionData);
+            return Expression.Call(newInterpreter, executeMethod, callbackCommand, inMemoryConnectionData);
         }
 
         private MemberExpression GetResponse(MethodCallExpression executeCall)

@@ -11,19 +11,19 @@ namespace Ralvevex.Netcore.Core
     public class ReceiverExternal
     {
         private static int ReceiverID = 0;
-        private static List<Receiver> nrs = new List<Receiver>();
+        private static List<Receiver> receivers = new List<Receiver>();
         private static ConcurrentDictionary<int, byte[]> responses = new ConcurrentDictionary<int, byte[]>();
         private static Receiver receiver;
 
         public static int CreateInstance(IntPtr args, int argsSize)
         {
-            // The lock guards the list and the id. The returned id is the index into nrs, but
+            // The lock guards the list and the id. The returned id is the index into receivers, but
             // commands always go to the most recently created receiver.
             lock (lockObject)
             {
                 receiver = new Receiver();
-                nrs.Add(receiver);
-                ReceiverID = nrs.Count - 1;
+                receivers.Add(receiver);
+                ReceiverID = receivers.Count - 1;
                 return ReceiverID;
             }
         }

@@ -18,19 +18,19 @@ public class ArraySetItemHandler : AbstractHandler
         var array = command.Payload[0];
         switch (array)
         {
-            case Array cls:
+            case Array targetArray:
             {
                 int[] indices;
-                if (command.Payload[1] is Array param)
+                if (command.Payload[1] is Array indexArray)
                 {
-                    indices = param.Cast<int>().ToArray();
+                    indices = indexArray.Cast<int>().ToArray();
                 }
                 else
                 {
                     indices = new[] {(int)command.Payload[1]};
                 }
 
-                cls.SetValue(item, indices);
+                targetArray.SetValue(item, indices);
                 return 0;
             }
             case IList list:

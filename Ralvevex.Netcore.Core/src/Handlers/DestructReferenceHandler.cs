@@ -13,7 +13,7 @@ internal class DestructReferenceHandler : AbstractHandler
     {
         Validate(command, _requiredParametersCount, GetType().Name);
 
-        var parameter = (string)command.Payload[0];
-        return ReferencesCacheStore.Instance.DeleteReference(parameter);
+        var referenceGuid = (string)command.Payload[0];
+        return ReferencesCacheStore.Instance.DeleteReference(referenceGuid);
     }
 }

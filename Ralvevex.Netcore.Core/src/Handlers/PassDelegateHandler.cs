@@ -89,34 +89,34 @@ namespace Ralvevex.Netcore.Core.Handlers
                 argsArray);
         }
 
-        private static MethodCallExpression CreateExecuteCall(NewExpression command1)
+        private static MethodCallExpression CreateExecuteCall(NewExpression callbackCommand)
         {
             var executeMethod = typeof(Interpreter).GetMethod("Execute", new[] { typeof(Command), typeof(IConnectionData) });
             if (executeMethod == null)
             {
-                throw new MethodNotFoundException($"Method not found for Command: {command1}");
+                throw new MethodNotFoundException($"Method not found for Command: {callbackCommand}");
             }
 
             var inMemoryConstructor = Expression.New(typeof(InMemoryConnectionData).GetConstructor(Type.EmptyTypes)!);
             return Expression.Call(
                 Expression.New(typeof(Interpreter)),
                 executeMethod,
-                command1,
+                callbackCommand,
                 inMemoryConstructor);
         }
 
-        private static ConditionalExpression BuildExceptionCheck(ParameterExpression executeCall)
+        private static ConditionalExpression BuildExceptionCheck(ParameterExpression result)
         {
-            var checkCommandType = Expression.Equal(Expression.Property(executeCall, "CommandType"), Expression.Constant(CommandType.Exception));
+            var checkCommandType = Expression.Equal(Expression.Property(result, "CommandType"), Expression.Constant(CommandType.Exception));
             var throwInvalidOp = Expression.Throw(
                 Expression.New(typeof(InvalidOperationException).GetConstructor(new[] { typeof(string) })!,
                     Expression.Constant("Error while invoking delegate")));
             return Expression.IfThen(checkCommandType, throwInvalidOp);
         }
 
-        private static MemberExpression GetResponse(ParameterExpression executeCall)
+        private static MemberExpression GetResponse(ParameterExpression result)
         {
-            return Expression.Property(executeCall, "Payload");
+            return Expression.Property(result, "Payload");
         }
 
         private static UnaryExpression ConvertFirstElement(MemberExpression response, Type returnType)

@@ -41,11 +41,11 @@ namespace Ralvevex.Netcore.Core.NamespaceCache
         /// </summary>
         public bool IsTypeAllowed(Type typeToCheck)
         {
-            foreach (var typeFromCache in NAMESPACES_CACHE)
+            foreach (var namespaceRegex in NAMESPACES_CACHE)
             {
                 // Unanchored patterns match anywhere in the name, so "System" matches
                 // "MySystem.Tools" as well.
-                if (Regex.IsMatch(typeToCheck.Namespace ?? string.Empty, typeFromCache))
+                if (Regex.IsMatch(typeToCheck.Namespace ?? string.Empty, namespaceRegex))
                 {
                     return true;
                 }

@@ -21,9 +21,9 @@ public sealed class NamespacesCache
 
     public bool IsTypeAllowed(Type typeToCheck)
     {
-        foreach (var typeRegex in _namespacesCache)
+        foreach (var namespaceRegex in _namespacesCache)
         {
-            var regex = new Regex(typeRegex, RegexOptions.None, TimeSpan.FromSeconds(1));
+            var regex = new Regex(namespaceRegex, RegexOptions.None, TimeSpan.FromSeconds(1));
             if (regex.IsMatch(typeToCheck.Namespace ?? string.Empty))
             {
                 return true;

@@ -50,8 +50,8 @@ public static class SetupResolver
             {
                 Console.WriteLine("[RALVEVEX_DEBUG_PLUGIN_LOADER] Setup type found: " + setupRunnerType.FullName);
             }
-            var pluginWriter = (ISetup)Activator.CreateInstance(setupRunnerType);
-            pluginWriter.Execute();
+            var setup = (ISetup)Activator.CreateInstance(setupRunnerType);
+            setup.Execute();
         }
     }
 

@@ -44,9 +44,9 @@ namespace Ralvevex.Netcore.Core.TypeCache
         /// </summary>
         public bool IsTypeAllowed(Type typeToCheck)
         {
-            foreach (var typeFromCache in TYPE_CACHE)
+            foreach (var typeRegex in TYPE_CACHE)
             {
-                if (Regex.IsMatch(typeToCheck.FullName, typeFromCache))
+                if (Regex.IsMatch(typeToCheck.FullName, typeRegex))
                 {
                     return true;
                 }
