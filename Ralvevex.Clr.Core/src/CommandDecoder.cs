@@ -94,8 +94,7 @@ namespace Ralvevex.Clr.Core {
             Position += 7;
 
             Command initialCommand = new Command(runtimename, commandType, new object[0]);
-            Command commandToReturn =  ReadCommandRecursively(numberOfElementsInPayload, initialCommand);
-            return commandToReturn;
+            return ReadCommandRecursively(numberOfElementsInPayload, initialCommand);
 
         }
 

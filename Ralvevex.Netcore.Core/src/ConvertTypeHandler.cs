@@ -17,8 +17,7 @@ namespace Ralvevex.Netcore.Core
                 ValidateCommand(command);
                 // Only the first payload element is read; any extra elements are ignored.
                 var jTypeName = (string)command.Payload[0];
-                var convertedType = TypesConverter.ConvertJTypeToType(jTypeName);
-                return convertedType;
+                return TypesConverter.ConvertJTypeToType(jTypeName);
             }
             catch
             {

@@ -12,8 +12,7 @@ namespace Ralvevex.Netcore.Core {
                     throw new ArgumentException(GetType().Name + " parameters mismatch");
                 }
                 var type = (Type) command.Payload[0];
-                var jNull = new JNull(type);
-                return jNull;
+                return new JNull(type);
             } catch {
                 throw;
             }

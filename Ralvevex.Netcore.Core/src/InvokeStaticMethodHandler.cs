@@ -18,8 +18,6 @@ namespace Ralvevex.Netcore.Core
             try
             {
                 
-                method = null;
-                
                 if (command.Payload.Length < requiredParametersCount)
                 {
                     throw new ArgumentException(GetType().Name + " parameters mismatch");

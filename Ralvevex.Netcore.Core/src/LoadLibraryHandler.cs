@@ -49,7 +49,6 @@ namespace Ralvevex.Netcore.Core
                 }
                 else
                 {
-                    AssemblyName assemblyName = new AssemblyName(libraryPath_);
                     LoadAssemblyFromAssemblyName(libraryPath_);
                 }
 

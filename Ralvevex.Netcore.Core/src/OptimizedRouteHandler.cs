@@ -16,7 +16,7 @@ namespace Ralvevex.Netcore.Core
                 int hash = command.GetHashCode();
                 
                 OptimizedRouteGenerator optimizedRouteGenerator = new OptimizedRouteGenerator();
-                string jsonFile = optimizedRouteGenerator.GenerateNewOptimization(hash.ToString(), command);
+                optimizedRouteGenerator.GenerateNewOptimization(hash.ToString(), command);
 
                 Transmitter.RegisterOptimizedRoute(hash.ToString());
                 

@@ -118,8 +118,7 @@ namespace Ralvevex.Netcore.Core
 
         private MemberExpression GetResponse(MethodCallExpression executeCall)
         {
-            var payloadProperty = Expression.Property(executeCall, "Payload");
-            return payloadProperty;
+            return Expression.Property(executeCall, "Payload");
         }
 
         private UnaryExpression ConvertFirstElement(MemberExpression response, Type returnType)

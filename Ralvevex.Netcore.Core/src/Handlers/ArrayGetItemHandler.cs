@@ -41,8 +41,7 @@ public class ArrayGetItemHandler : AbstractHandler
 
         if (firstParam is IDictionary dictionary)
         {
-            object key = secondParam;
-            return dictionary[key];
+            return dictionary[secondParam];
         }
 
         throw new ArgumentException($"Cannot get element from {firstParam.GetType().FullName}.");

@@ -24,8 +24,7 @@ namespace Ralvevex.Netcore.Core.Handlers
                     // An async Task method's task is a Task<VoidTaskResult>, whose result is no value.
                     if (resultProperty != null && resultProperty.PropertyType.IsVisible)
                     {
-                        var result = resultProperty.GetValue(task);
-                        return result;
+                        return resultProperty.GetValue(task);
                     }
                 }
                 

@@ -42,7 +42,7 @@ namespace Ralvevex.Netcore.Core.Handlers
                 var argsList = new object[parameters.Length];
                 Array.Copy(args, argsList, args.Length);
 
-                // Przekaż domyślne wartości do pozostałych parametrów
+                // Pass DefaultValue for rest params
                 for (var i = args.Length; i < parameters.Length; i++)
                 {
                     if (parameters[i].IsOptional)
