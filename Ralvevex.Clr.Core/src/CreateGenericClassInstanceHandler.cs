@@ -34,8 +34,8 @@ namespace Ralvevex.Clr.Core {
 
                 // With exactly two elements the constructor arguments are empty, so the
                 // parameterless constructor is used.
-                object[] constructorArguments = command.Payload.Length > 2
-                    ? command.Payload.Skip(2).ToArray()
+                object[] constructorArguments = command.Payload.Length > this.requiredParametersCount
+                    ? command.Payload.Skip(this.requiredParametersCount).ToArray()
                     : new object[0];
 
                 return Activator.CreateInstance(type.MakeGenericType(typeParameters.ToArray()), constructorArguments);

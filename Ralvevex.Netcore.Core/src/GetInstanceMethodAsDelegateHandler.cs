@@ -32,7 +32,7 @@ namespace Ralvevex.Netcore.Core
                 var methodName = (string)command.Payload[1];
                 // With only two payload elements there are no arguments, so the lookup matches a
                 // parameterless overload first.
-                args = command.Payload.Length > 2 ? command.Payload.Skip(2).ToArray() : new object[] { };
+                args = command.Payload.Length > requiredParametersCount ? command.Payload.Skip(requiredParametersCount).ToArray() : new object[] { };
 
                 // Determine argument types, including null as a special case
                 Type[] argsType = new Type[args.Length];

@@ -28,7 +28,7 @@ namespace Ralvevex.Netcore.Core
                 // name.
                 Type type = (Type)command.Payload[0];
                 var methodName = (string)command.Payload[1];
-                args = command.Payload.Length > 2 ? command.Payload.Skip(2).ToArray() : new object[] { };
+                args = command.Payload.Length > requiredParametersCount ? command.Payload.Skip(requiredParametersCount).ToArray() : new object[] { };
 
                 // Determine argument types, including null as a special case
                 Type[] argsType = new Type[args.Length];

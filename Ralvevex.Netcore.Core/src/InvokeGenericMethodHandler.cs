@@ -50,8 +50,8 @@ namespace Ralvevex.Netcore.Core
                     genericTypesList.Add((Type) command.Payload[2]);
                 }
                 
-                object[] args = command.Payload.Length > 3
-                    ? command.Payload.Skip(3).ToArray()
+                object[] args = command.Payload.Length > requiredParametersCount
+                    ? command.Payload.Skip(requiredParametersCount).ToArray()
                     : new object[] { };
                 
                 // Null arguments are typed as Object for matching, so a method whose parameter is

@@ -47,8 +47,8 @@ namespace Ralvevex.Netcore.Core
                     genericTypesList.Add((Type) command.Payload[2]);
                 }
                 
-                object[] args = command.Payload.Length > 3
-                    ? command.Payload.Skip(3).ToArray()
+                object[] args = command.Payload.Length > requiredParametersCount
+                    ? command.Payload.Skip(requiredParametersCount).ToArray()
                     : new object[] { };
                 
                 // A null argument is matched as Object, which can miss an exact overload and fall

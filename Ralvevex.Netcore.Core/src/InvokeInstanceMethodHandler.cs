@@ -31,8 +31,8 @@ namespace Ralvevex.Netcore.Core
                 Type type = instance.GetType();
 
                 string methodName = (string) command.Payload[1];
-                object[] args = command.Payload.Length > 2
-                    ? command.Payload.Skip(2).ToArray()
+                object[] args = command.Payload.Length > requiredParametersCount
+                    ? command.Payload.Skip(requiredParametersCount).ToArray()
                     : new object[] { };
                 // Null arguments count as Object for the exact-signature lookup, so overloads with
                 // specific reference types may be missed.

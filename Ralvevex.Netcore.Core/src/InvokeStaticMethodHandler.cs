@@ -29,8 +29,8 @@ namespace Ralvevex.Netcore.Core
                 Type type = (Type) command.Payload[0];
 
                 string methodName = (string) command.Payload[1];
-                object[] args = command.Payload.Length > 2
-                    ? command.Payload.Skip(2).ToArray()
+                object[] args = command.Payload.Length > requiredParametersCount
+                    ? command.Payload.Skip(requiredParametersCount).ToArray()
                     : new object[] { };
                 // A null argument is matched as Object, which may miss the exact overload.
                 Type[] argsType = args.Select(a => a?.GetType() ?? typeof(Object)).ToArray();
